@@ -1,0 +1,1380 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.InteropServices;
+using System.Reflection;
+using System.Resources;
+using System.Diagnostics;
+using System.Security;
+using System.Threading;
+using flex_licensing;
+
+internal partial class Module1
+{
+	/// <summary>
+	/// Fixed-address statics keep one address for the life of the domain, so native code can hold
+	/// pointers to them.
+	/// </summary>
+	[FixedAddressValueType]
+	internal static int shutdownGuard;
+	[FixedAddressValueType]
+	internal static kb.a.kr recordA;
+	[FixedAddressValueType]
+	internal static bool isRegistered;
+	[FixedAddressValueType]
+	internal static kb.a.kr recordB;
+	[FixedAddressValueType]
+	internal static int unloadArmed;
+	[FixedAddressValueType]
+	internal static kb.a.kr recordC;
+	[FixedAddressValueType]
+	internal static kb.a.kr recordD;
+	[FixedAddressValueType]
+	internal static uint tableBSize;
+	[FixedAddressValueType]
+	internal static kb.c managedHandle;
+	[FixedAddressValueType]
+	internal static unsafe delegate*<void>* tableBPointer;
+	[FixedAddressValueType]
+	internal static unsafe delegate*<void>* tableBCopy;
+
+	/// <summary>
+	/// Byte size of one string entry in a FeatureBuffer. Every count here is a byte difference
+	/// divided by this. For example, 84 bytes between first and last is 3 entries.
+	/// </summary>
+	private const int EntrySize = 28;
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe std.aw* ConstructString(std.aw* value);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe std.aw* CopyConstructString(std.aw* value, std.aw* source);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe std.aw* InitStringFrom(std.aw* value, sbyte* text);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe void DestroyString(std.aw* value);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe sbyte* GetCString(std.aw* value);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe std.NativeStructA* Assign(std.NativeStructA* target, std.NativeStructA* source);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe std.NativeStructM* Assign(std.NativeStructM* target, std.NativeStructM* source);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe std.aw* AssignString(std.aw* target, std.aw* source);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe void TransferString(std.aw* target, std.aw* source);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe void* AllocateBlock(uint size);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern int GetNativeStatus();
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe int CloseNative(void* pointer);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe int QueryJob(cs* job);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe void DeleteLock(s* section);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe uint StringByteLength(ushort* text);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe void InitNativeObject(void* target, br* source);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe void ReturnFeature(cs* job, sbyte* feature, int flags);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe int GetAttribute(cs* job, int attribute, sbyte* value);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe void ReleaseBlock(void* pointer, int size);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe void FreeMemory(void* pointer);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe int CallNative(void* first, void* second, int value, void* third);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe void FreeJob(cs* job);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe void ReleaseNative(void* pointer);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void ReportInvalidParameter();
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe int CheckOut(cs* job, sbyte* feature, sbyte* version, int count, int flags, bz* code, int duplicateGroup);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe @as* GetErrorInfo(cs* job);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe ushort* AllocStringByteLen(sbyte* text, uint length);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe int CompareNative(void* left, void* right);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe int CopyVariant(ax* target, ax* source);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe sbyte* CopyCString(sbyte* target, sbyte* source);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe uint CStringLength(sbyte* text);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe void* AllocateMemory(uint size);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe int SetAttribute(cs* job, int attribute, sbyte* value);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe std.a5* CopyRecord(std.a5* target, std.a5* source);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe std.a5* InitRecord(std.a5* target, sbyte** text);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe std.a5* ConstructRecord(std.a5* target);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe void DestroyRecord(std.a5* target);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe int QueryJobValues(cs* job, int* values, int count);
+	
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe bx* GetNativeContext();
+	
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern int GetFirstNativeValue();
+	
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern int GetSecondNativeValue();
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe int ExchangeValue(int* target, int value);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe uint WideStringLength(ushort* text);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe int WideToMultiByte(uint codePage, uint flags, ushort* source, int sourceLength, sbyte* target, int targetLength, sbyte* defaultChar, int* usedDefault);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe int CompareExchangeValue(int* target, int value, int comparand);
+	
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe void* GetNativePointer();
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void ReportNativeError(int code);
+	
+	[MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void TerminateNative();
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void SignalError(uint code);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void ReportLoadFailure(string message, Exception inner);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void ReportMessage(string message);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void RunCleanup();
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void ReportNestedFailure(Exception original, Exception nested);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void RegisterUnloadHandler(EventHandler handler);
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void UninitializeNative();
+	
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe int RegisterNative(cf* entry);
+
+	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern void InitializeNative();
+
+	/// <summary>
+	/// Only the first 4 bytes are zeroed.
+	/// </summary>
+	internal static unsafe std.ag* ZeroInit(std.ag* value)
+	{
+		*(int*)value = 0;
+		return value;
+	}
+
+	internal unsafe static void* PassThroughPointer(uint size, void* pointer)
+	{
+		return pointer;
+	}
+
+	internal unsafe static void DoNothing(void* first, void* second)
+	{
+	}
+
+	/// <summary>
+	/// The string member sits at offset 12 of the record. GetStringFromW reads the same offset.
+	/// </summary>
+	internal unsafe static sbyte* GetStringFromA2(std.a2* record)
+	{
+		return GetCString((std.aw*)((byte*)record + 12));
+	}
+
+	internal unsafe static sbyte* GetStringFromW(std.w* record)
+	{
+		return GetCString((std.aw*)((byte*)record + 12));
+	}
+
+	internal unsafe static ATL.bg* SetValue(ATL.bg* target, int value)
+	{
+		*(int*)target = value;
+		return target;
+	}
+
+	internal unsafe static int ReleaseAu(ATL.au* section)
+	{
+		DeleteLock((s*)section);
+		return 0;
+	}
+
+	[SpecialName]
+	internal unsafe static ATL.c* CopyFromC(ATL.c* target, ATL.c* source)
+	{
+		a((ATL.l*)target, *(int*)source);
+		return target;
+	}
+
+	[SpecialName]
+	internal unsafe static ATL.z* CopyFromZ(ATL.z* target, ATL.z* source)
+	{
+		a((ATL.o*)target, *(int*)source);
+		return target;
+	}
+
+	internal unsafe static void ReleaseO(ATL.o* value)
+	{
+		a((ATL.ag*)value);
+	}
+
+	/// <summary>
+	/// A null source gives a null copy. A non-empty source that yields a null copy makes a report a
+	/// failure code.
+	/// </summary>
+	[SpecialName]
+	internal unsafe static ATL.ax* CopyFromAx(ATL.ax* target, ATL.ax* source)
+	{
+		*(ushort**)target = GetBufferOrNull(source);
+		if (!IsEmpty(source) && IsEmpty(target))
+		{
+			a(-2147024882);
+		}
+		return target;
+	}
+
+	internal unsafe static ushort* GetBufferOrNull(ATL.ax* text)
+	{
+		if (IsEmpty(text))
+		{
+			return null;
+		}
+		// The byte length is taken from the buffer itself, so embedded zero characters are copied
+		// too.
+		ushort* buffer = *(ushort**)text;
+		return AllocStringByteLen((sbyte*)buffer, StringByteLength(buffer));
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsEmpty(ATL.ax* text)
+	{
+		return *(ushort**)text == null;
+	}
+
+	[SpecialName]
+	internal unsafe static ATL.aq* CopyFromAq(ATL.aq* target, ATL.aq* source)
+	{
+		*(short*)target = 0;
+		InitAq(target, (ax*)source);
+		return target;
+	}
+
+	internal unsafe static int TryInitAq(ATL.aq* target, ax* source)
+	{
+		return CopyVariant((ax*)target, source);
+	}
+
+	internal unsafe static void InitAq(ATL.aq* target, ax* source)
+	{
+		int result = TryInitAq(target, source);
+		// On a negative result, the target gets a type of 10 and the code at offset 8 before the
+		// code is raised, so it never holds a half-copied value.
+		if (result < 0)
+		{
+			*(short*)target = 10;
+			*(int*)((byte*)target + 8) = result;
+			a(result);
+		}
+	}
+
+	/// <summary>
+	/// Moves rather than copies: the source is left null and the target takes ownership of the
+	/// pointer.
+	/// </summary>
+	[SpecialName]
+	internal unsafe static ATL.bo* CopyFromBo(ATL.bo* target, ATL.bo* source)
+	{
+		*(void**)target = null;
+		StorePointer(target, TakePointer(source));
+		return target;
+	}
+
+	internal unsafe static void StorePointer(ATL.bo* holder, void* value)
+	{
+		*(void**)holder = value;
+	}
+
+	internal unsafe static void* TakePointer(ATL.bo* holder)
+	{
+		void* result = *(void**)holder;
+		*(void**)holder = null;
+		return result;
+	}
+
+	internal unsafe static ATL.x* Identity(ATL.x* value)
+	{
+		return value;
+	}
+
+	/// <summary>
+	/// Same move rule as CopyFromBo: afterwards only the target holds the bq pointer.
+	/// </summary>
+	[SpecialName]
+	internal unsafe static ATL.bs* CopyFromBs(ATL.bs* target, ATL.bs* source)
+	{
+		*(bq**)target = null;
+		StoreBq(target, TakeBq(source));
+		return target;
+	}
+
+	internal unsafe static bq* TakeBq(ATL.bs* holder)
+	{
+		bq* result = *(bq**)holder;
+		*(bq**)holder = null;
+		return result;
+	}
+
+	internal unsafe static void StoreBq(ATL.bs* holder, bq* value)
+	{
+		*(bq**)holder = value;
+	}
+
+	/// <summary>
+	/// Checks out the feature at index and returns it at once. The result is 0 only if d, the
+	/// checkout and the return all succeeded. Whatever happens after GetEntryString, the job is
+	/// released before returning.
+	/// </summary>
+	internal unsafe static int AcquireLicense(flex_licensing.b* license, int index)
+	{
+		int error = 0;
+		sbyte* feature = GetEntryString(license, index);
+		// An index outside the entry list gives -600 before any job is touched. Nothing is
+		// released on this path.
+		if (feature == null)
+		{
+			return -600;
+		}
+		error = d(license);
+		// A nonzero result from d is returned unchanged, and the checkout is skipped.
+		if (error == 0)
+		{
+			error = CheckOutFeature(license, feature);
+			// The feature is returned only after a successful checkout. CheckInFeature always
+			// yields 0, so it cannot turn success into failure.
+			if (error == 0)
+			{
+				error = CheckInFeature(license, feature);
+			}
+		}
+		ReleaseLicense(license);
+		return error;
+	}
+
+	internal unsafe static void ReleaseLicense(flex_licensing.b* license)
+	{
+		// The job pointer sits at offset 28 and is set to null right after it is freed. This makes
+		// a second call harmless: a failed CheckOutFeature has already released the job before
+		// AcquireLicense calls this again.
+		cs** job = (cs**)((byte*)license + 28);
+		if (*job != null)
+		{
+			FreeJob(*job);
+			*job = null;
+		}
+	}
+
+	/// <summary>
+	/// Reads the job at offset 28, the host name at offset 24 (set by SetHostName) and the string
+	/// at offset 20 (set by SetUserName). It writes into the block at offset 32. With no job it
+	/// returns 0 without doing anything.
+	/// </summary>
+	internal unsafe static int CheckOutFeature(flex_licensing.b* license, sbyte* feature)
+	{
+		int error = 0;
+		cs* job = *(cs**)((byte*)license + 28);
+		if (job != null)
+		{
+			error = SetAttribute(job, 56, *(sbyte**)((byte*)license + 24));
+			error = SetAttribute(job, 71, (sbyte*)0);
+			if (error == 0)
+			{
+				error = SetAttribute(job, 64, (sbyte*)1);
+				// Only one license is requested. The checkout result itself is not kept; on
+				// failure the error comes from the first int of GetErrorInfo.
+				if (error == 0 && CheckOut(job, feature, *(sbyte**)((byte*)license + 20), 1, 0, (bz*)((byte*)license + 32), 16384) != 0)
+				{
+					@as* info = GetErrorInfo(job);
+					error = *(int*)info;
+					// The job is freed here, so the caller must not use it after a nonzero return.
+					ReleaseLicense(license);
+				}
+			}
+		}
+		return error;
+	}
+
+	internal unsafe static int CheckInFeature(flex_licensing.b* license, sbyte* feature)
+	{
+		cs* job = *(cs**)((byte*)license + 28);
+		if (job != null)
+		{
+			ReturnFeature(job, feature, 0);
+		}
+		return 0;
+	}
+
+	internal unsafe static void ClearLicenseEntries(flex_licensing.b* license)
+	{
+		b((std.FeatureBuffer*)((byte*)license + 4));
+	}
+
+	/// <summary>
+	/// Allocates length + 1 bytes for the terminator; for example, "abc" takes 4 bytes. name must
+	/// not be null. The copy replaces the pointer at offset 24.
+	/// </summary>
+	internal unsafe static void SetHostName(flex_licensing.b* license, sbyte* name)
+	{
+		sbyte* copy;
+		uint length = CStringLength(name);
+		copy = (sbyte*)AllocateMemory(length + 1u);
+		CopyCString(copy, name);
+		*(sbyte**)((byte*)license + 24) = copy;
+	}
+
+	/// <summary>
+	/// Same as SetHostName, but it stores the copy at offset 20.
+	/// </summary>
+	internal unsafe static void SetUserName(flex_licensing.b* license, sbyte* name)
+	{
+		sbyte* copy;
+		uint length = CStringLength(name);
+		copy = (sbyte*)AllocateMemory(length + 1u);
+		CopyCString(copy, name);
+		*(sbyte**)((byte*)license + 20) = copy;
+	}
+
+	/// <summary>
+	/// A negative index or one at or past the entry count gives null instead of a report.
+	/// </summary>
+	internal unsafe static sbyte* GetEntryString(flex_licensing.b* license, int index)
+	{
+		std.FeatureBuffer* entries = (std.FeatureBuffer*)((byte*)license + 4);
+		sbyte* result;
+		if (index < 0 || index >= (int)CountEntries(entries))
+		{
+			result = null;
+		}
+		else
+		{
+			result = GetCString(ElementAt(entries, (uint)index));
+		}
+		return result;
+	}
+
+	internal unsafe static ATL.o* InitO(ATL.o* value, ai* source)
+	{
+		a((ATL.ag*)value, source);
+		return value;
+	}
+
+	internal unsafe static void ClearVector(std.FeatureBuffer* buffer)
+	{
+		ReleaseBuffer(buffer);
+	}
+
+	/// <summary>
+	/// The storage start is at offset 4 and the last constructed entry ends at offset 8. A null
+	/// start means no storage, and the result is 0.
+	/// </summary>
+	internal unsafe static uint CountEntries(std.FeatureBuffer* buffer)
+	{
+		int result;
+		byte* first = *(byte**)((byte*)buffer + 4);
+		if (first == null)
+		{
+			result = 0;
+		}
+		else
+		{
+			result = (int)(*(byte**)((byte*)buffer + 8) - first) / EntrySize;
+		}
+		return (uint)result;
+	}
+
+	internal unsafe static std.aw* ElementAt(std.FeatureBuffer* buffer, uint index)
+	{
+		// index must be below CountEntries. The returned pointer is start + index * 28.
+		if (index >= CountEntries(buffer))
+		{
+			ReportInvalidParameter();
+		}
+		return (std.aw*)(*(byte**)((byte*)buffer + 4) + (int)(index * (uint)EntrySize));
+	}
+
+	/// <summary>
+	/// Measures up to the storage end at offset 12, so this gives the reserved capacity rather than
+	/// the number of constructed entries.
+	/// </summary>
+	internal unsafe static uint CountUsedSlots(std.FeatureBuffer* buffer)
+	{
+		int result;
+		byte* first = *(byte**)((byte*)buffer + 4);
+		if (first == null)
+		{
+			result = 0;
+		}
+		else
+		{
+			result = (int)(*(byte**)((byte*)buffer + 12) - first) / EntrySize;
+		}
+		return (uint)result;
+	}
+
+	internal unsafe static std.au* CopyBeginTo(std.FeatureBuffer* buffer, std.au* iterator)
+	{
+		InitAu(iterator, *(std.aw**)((byte*)buffer + 4), (std.a6*)buffer);
+		return iterator;
+	}
+
+	internal unsafe static std.au* CopyEndTo(std.FeatureBuffer* buffer, std.au* iterator)
+	{
+		InitAu(iterator, *(std.aw**)((byte*)buffer + 8), (std.a6*)buffer);
+		return iterator;
+	}
+
+	/// <summary>
+	/// All three pointers are cleared first, so a zero count leaves an empty buffer with nothing
+	/// allocated. That case returns false.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool Reserve(std.FeatureBuffer* buffer, uint count)
+	{
+		*(byte**)((byte*)buffer + 4) = null;
+		*(byte**)((byte*)buffer + 8) = null;
+		*(byte**)((byte*)buffer + 12) = null;
+		bool result;
+		if (count == 0u)
+		{
+			result = false;
+		}
+		else
+		{
+			if (GetMaxCount(buffer) < count)
+			{
+				bq();
+			}
+			else
+			{
+				// The buffer starts empty (last equals first), and the storage end is placed count
+				// entries on. For count 4 that is first + 112.
+				byte* first = (byte*)AllocateElements((std.NativeStructB*)buffer, count);
+				*(byte**)((byte*)buffer + 4) = first;
+				*(byte**)((byte*)buffer + 8) = first;
+				*(byte**)((byte*)buffer + 12) = first + (int)count * EntrySize;
+			}
+			result = true;
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Destroys only the constructed range [first, last), then frees the whole block. The slot
+	/// count is taken from the storage end. Pointers are nulled, so a second call does nothing.
+	/// </summary>
+	internal unsafe static void ReleaseBuffer(std.FeatureBuffer* buffer)
+	{
+		std.aw* first = *(std.aw**)((byte*)buffer + 4);
+		if (first != null)
+		{
+			DestroyRange(buffer, first, *(std.aw**)((byte*)buffer + 8));
+			ReleaseAt((std.NativeStructB*)buffer, first, (uint)((int)(*(byte**)((byte*)buffer + 12) - (byte*)first) / EntrySize));
+		}
+		*(byte**)((byte*)buffer + 4) = null;
+		*(byte**)((byte*)buffer + 8) = null;
+		*(byte**)((byte*)buffer + 12) = null;
+	}
+
+	internal unsafe static std.aw* MoveElements(std.FeatureBuffer* buffer, std.aw* destination, uint count, std.aw* value)
+	{
+		a(destination, count, value, (std.NativeStructB*)buffer);
+		return (std.aw*)((byte*)destination + (int)(count * (uint)EntrySize));
+	}
+
+	internal unsafe static std.aj* InitAjFrom(std.aj* target, std.NativeStructB* source)
+	{
+		CopyBh((std.NativeStructB*)target, source);
+		return target;
+	}
+
+	internal unsafe static std.NativeStructB* PassThroughBh(std.NativeStructB* value)
+	{
+		return value;
+	}
+
+	[SpecialName]
+	internal unsafe static std.NativeStructB* CopyBh(std.NativeStructB* target, std.NativeStructB* source)
+	{
+		return target;
+	}
+
+	internal unsafe static uint GetMaxCount(std.FeatureBuffer* buffer)
+	{
+		return GetDefaultCapacity((std.NativeStructB*)buffer);
+	}
+
+	internal unsafe static void DestroyRange(std.FeatureBuffer* buffer, std.aw* first, std.aw* last)
+	{
+		a(first, last, (std.NativeStructB*)buffer);
+	}
+
+	internal unsafe static void ReleaseAt(std.NativeStructB* allocator, std.aw* pointer, uint count)
+	{
+		FreeMemory(pointer);
+	}
+
+	internal unsafe static std.aw* AllocateElements(std.NativeStructB* allocator, uint count)
+	{
+		return a(count, (std.aw*)null);
+	}
+
+	internal unsafe static std.au* InitAu(std.au* iterator, std.aw* position, std.a6* container)
+	{
+		InitIterator((std.a3*)iterator, position, container);
+		return iterator;
+	}
+
+	internal unsafe static int CountBetween(std.au* iterator, std.a3* other)
+	{
+		return DistanceBetween((std.a3*)iterator, other);
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsNotEqual(std.a3* left, std.a3* right)
+	{
+		return !IsEqual(left, right);
+	}
+
+	/// <summary>
+	/// 153391689 times 28 is 4294967292, so any count up to this keeps the byte size within a
+	/// 32-bit unsigned value. The fallback of 1 is never reached, because the constant is positive.
+	/// </summary>
+	internal unsafe static uint GetDefaultCapacity(std.NativeStructB* allocator)
+	{
+		uint count = 153391689u;
+		uint result;
+		if (0u < count)
+		{
+			result = count;
+		}
+		else
+		{
+			result = 1u;
+		}
+		return result;
+	}
+
+	internal unsafe static std.au* AdvanceAu(std.au* iterator, int offset)
+	{
+		a((std.a3*)iterator, offset);
+		return iterator;
+	}
+
+	/// <summary>
+	/// position must lie between the container's first and last entries, with last included, so an
+	/// end iterator is accepted. A null container is also reported.
+	/// </summary>
+	internal unsafe static std.a3* InitIterator(std.a3* iterator, std.aw* position, std.a6* container)
+	{
+		ResetAe((std.ae*)iterator);
+		if (container == null || *(std.aw**)((byte*)container + 4) > position || position > *(std.aw**)((byte*)container + 8))
+		{
+			ReportInvalidParameter();
+		}
+		*(std.a6**)iterator = container;
+		*(std.aw**)((byte*)iterator + 4) = position;
+		return iterator;
+	}
+
+	/// <summary>
+	/// Both iterators must belong to the same container. The result is in entries: a byte gap of 56
+	/// gives 2.
+	/// </summary>
+	internal unsafe static int DistanceBetween(std.a3* left, std.a3* right)
+	{
+		std.a6* container = *(std.a6**)left;
+		if (container == null || container != *(std.a6**)right)
+		{
+			ReportInvalidParameter();
+		}
+		return (int)(*(byte**)((byte*)left + 4) - *(byte**)((byte*)right + 4)) / EntrySize;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool IsEqual(std.a3* left, std.a3* right)
+	{
+		std.a6* container = *(std.a6**)left;
+		if (container == null || container != *(std.a6**)right)
+		{
+			ReportInvalidParameter();
+		}
+		return *(std.aw**)((byte*)left + 4) == *(std.aw**)((byte*)right + 4);
+	}
+
+	internal unsafe static std.ae* ResetAe(std.ae* value)
+	{
+		ZeroInit((std.ag*)value);
+		return value;
+	}
+
+	internal unsafe static std.aw* MoveRangeTo(std.FeatureBuffer* buffer, std.aw* first, std.aw* last, std.aw* destination)
+	{
+		return a(first, last, destination, (std.NativeStructB*)buffer);
+	}
+
+	internal unsafe static std.aw* GetFirstElement(std.aw** pointer)
+	{
+		return LoadPointer(pointer, default(std.o));
+	}
+
+	internal unsafe static std.ar* ReturnAr(std.ar* result, std.aw** first, std.aw** second)
+	{
+		return result;
+	}
+
+	internal unsafe static std.a7 PickA7(std.aw** first, std.aw** second)
+	{
+		return default(std.a7);
+	}
+
+	/// <summary>
+	/// Destroys each entry in [first, last) in place. No memory is freed and the tag is ignored.
+	/// </summary>
+	internal unsafe static void RelocateForward(std.aw* first, std.aw* last, std.NativeStructB* allocator, std.a7 tag)
+	{
+		while (first != last)
+		{
+			DestroyElement(allocator, first);
+			first = (std.aw*)((byte*)first + EntrySize);
+		}
+	}
+
+	internal unsafe static void RelocateElements(std.aw* first, std.aw* last, std.aw* value)
+	{
+		while (first != last)
+		{
+			AssignString(first, value);
+			first = (std.aw*)((byte*)first + EntrySize);
+		}
+	}
+
+	internal unsafe static std.be GetBe(std.aw** pointer)
+	{
+		return default(std.be);
+	}
+
+	internal unsafe static void CopyElement(std.NativeStructB* allocator, std.aw* destination, std.aw* source)
+	{
+		a(destination, source);
+	}
+
+	internal unsafe static void DestroyElement(std.NativeStructB* allocator, std.aw* value)
+	{
+		DestroyAw(value);
+	}
+
+	internal unsafe static std.aw* LoadPointer(std.aw** pointer, std.o tag)
+	{
+		return *pointer;
+	}
+
+	/// <summary>
+	/// Copies in forward order and returns one past the last entry written.
+	/// </summary>
+	internal unsafe static std.aw* RelocateRangeForward(std.aw* first, std.aw* last, std.aw* destination, std.bb category, std.a7 tag, std.z kind)
+	{
+		while (first != last)
+		{
+			AssignString(destination, first);
+			destination = (std.aw*)((byte*)destination + EntrySize);
+			first = (std.aw*)((byte*)first + EntrySize);
+		}
+		return destination;
+	}
+
+	/// <summary>
+	/// Walks from the back, so the destination can lie after the source and overlap it without
+	/// overwriting entries not yet moved. Returns the new start of the moved range.
+	/// </summary>
+	internal unsafe static std.aw* RelocateRangeBackward(std.aw* first, std.aw* last, std.aw* destination, std.bb category, std.be tag, std.z kind)
+	{
+		while (first != last)
+		{
+			last = (std.aw*)((byte*)last - EntrySize);
+			destination = (std.aw*)((byte*)destination - EntrySize);
+			MoveElement(destination, last);
+		}
+		return destination;
+	}
+
+	internal unsafe static void DestroyAw(std.aw* value)
+	{
+		ReleaseAw(value, 0u);
+	}
+
+	/// <summary>
+	/// Bit 1 of flags also frees the entry's memory. DestroyAw passes 0, so only the string
+	/// contents are destroyed.
+	/// </summary>
+	internal unsafe static void* ReleaseAw(std.aw* value, uint flags)
+	{
+		DestroyString(value);
+		if ((flags & 1u) != 0u)
+		{
+			FreeMemory(value);
+		}
+		return value;
+	}
+
+	internal unsafe static void MoveElement(std.aw* destination, std.aw* source)
+	{
+		TransferString(destination, source);
+	}
+
+	/// <summary>
+	/// Pointers are narrowed to int, which relies on 4-byte pointers, as do all the fixed offsets
+	/// in this file.
+	/// </summary>
+	internal unsafe static void* CompareExchangeSlot(void** slot, void* value, void* comparand)
+	{
+		return (void*)CompareExchangeValue((int*)slot, (int)value, (int)comparand);
+	}
+
+	internal unsafe static void* StoreSlot(void** slot, void* value)
+	{
+		return (void*)ExchangeValue((int*)slot, (int)value);
+	}
+
+	internal unsafe static int InitBs(bs* holder, uint size, void* pointer)
+	{
+		return 1;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool IsNotMaxState()
+	{
+		int result;
+		if (jz == uint.MaxValue)
+		{
+			result = 0;
+		}
+		else
+		{
+			result = 1;
+		}
+		return result != 0;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool IsStateOne()
+	{
+		return jz == 1u;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool IsStateZero()
+	{
+		return jz == 0u;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool IsJqSet()
+	{
+		int result;
+		if (jq == uint.MaxValue)
+		{
+			result = 0;
+		}
+		else
+		{
+			result = 1;
+		}
+		return result != 0;
+	}
+
+	/// <summary>
+	/// True when jz is uint.MaxValue, when jq is set, or when jz is neither 0 nor 1.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool IsIdleState()
+	{
+		if (jz == uint.MaxValue)
+		{
+			return true;
+		}
+		if (jq != uint.MaxValue)
+		{
+			return true;
+		}
+		return jz != 1u && jz != 0u;
+	}
+
+	internal unsafe static int KeepAliveAndReturnZero(void* context)
+	{
+		GC.KeepAlive(int.MaxValue);
+		return 0;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool ShouldRetry()
+	{
+		int result;
+		if (al() && !i0 || ak() && !i2 && jw == default(ac))
+		{
+			result = 1;
+		}
+		else
+		{
+			result = 0;
+		}
+		return result != 0;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool IsFlagOne()
+	{
+		return i1;
+	}
+
+	internal static void ResetIs()
+	{
+		unloadArmed = 0;
+	}
+
+	internal static void ResetIi()
+	{
+		shutdownGuard = 0;
+	}
+
+	internal static void ResetIn()
+	{
+		isRegistered = false;
+	}
+
+	internal static void ResetIv()
+	{
+		recordC = default(kb.a.kr);
+	}
+
+	internal static void ResetIq()
+	{
+		recordB = default(kb.a.kr);
+	}
+
+	internal static void ResetIy()
+	{
+		recordD = default(kb.a.kr);
+	}
+
+	internal static void ResetIl()
+	{
+		recordA = default(kb.a.kr);
+	}
+
+	internal unsafe static void OnInitFailed(kb.e* support)
+	{
+		SetHandleTarget((b3*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		ah();
+	}
+
+	[DebuggerStepThrough]
+	internal unsafe static void RegisterUnloadEvents(kb.e* support)
+	{
+		SetHandleTarget((b3*)support, "The C++ module failed to load during registration for the unload events.\n");
+		RegisterUnloadHandler(new EventHandler(OnUnloadEvent));
+	}
+
+	internal static void ShutdownAll()
+	{
+		l();
+	}
+
+	internal unsafe static int OnDomainUnload(void* context)
+	{
+		o();
+		i0 = false;
+		if (jb)
+		{
+			// Guarded by jb, so UninitializeNative runs once per initialization even if this
+			// handler is reached again.
+			UninitializeNative();
+			jw = default(ac);
+			jb = false;
+		}
+		i2 = false;
+		return 0;
+	}
+
+	[PrePrepareMethod]
+	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+	internal static void OnUnloadEvent(object sender, EventArgs args)
+	{
+		// Runs the body at most once. unloadArmed must be nonzero, and the exchange lets only the
+		// first event that finds shutdownGuard at 0 go on, even if several unload events fire.
+		if (unloadArmed != 0 && Interlocked.Exchange(ref shutdownGuard, 1) == 0)
+		{
+			// Only the caller that brings i3 to zero calls y. Earlier callers run l alone.
+			bool flag = Interlocked.Decrement(ref i3) == 0;
+			l();
+			if (flag)
+			{
+				y();
+			}
+		}
+	}
+
+	[DebuggerStepThrough]
+	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+	internal unsafe static void SafeShutdown(kb.e* support, Exception exception)
+	{
+		try
+		{
+			bool flag = Interlocked.Decrement(ref i3) == 0;
+			ShutdownAll();
+			if (flag)
+			{
+				y();
+			}
+		}
+		catch (Exception ex)
+		{
+			// An exception thrown during shutdown is reported together with the one that started
+			// it, so neither is lost.
+			ReportNestedFailure(exception, ex);
+		}
+	}
+
+	[ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+	[DebuggerStepThrough]
+	internal unsafe static void InitializeGuarded(kb.e* support)
+	{
+		bool flag = false;
+		// The increment is inside a finally block of a constrained region, so it cannot be cut off
+		// between the increment and setting flag. flag is true exactly when i3 was raised, so
+		// SafeShutdown undoes only a real increment.
+		RuntimeHelpers.PrepareConstrainedRegions();
+		try
+		{
+			// The message is stored before any step that can throw, so ReportLoadFailure names the
+			// stage that failed.
+			SetHandleTarget((b3*)support, "The C++ module failed to load.\n");
+			RuntimeHelpers.PrepareConstrainedRegions();
+			try
+			{
+			}
+			finally
+			{
+				Interlocked.Increment(ref i3);
+				flag = true;
+			}
+			d(support);
+		}
+		catch (Exception ex)
+		{
+			if (flag)
+			{
+				SafeShutdown(support, ex);
+			}
+			ReportLoadFailure(GetHandleTarget((b3*)support), ex);
+		}
+	}
+
+	internal unsafe static kb.e* AllocHandleFor(kb.e* support)
+	{
+		AllocGCHandle((b3*)support);
+		return support;
+	}
+
+	internal unsafe static void FreeHandleFor(kb.e* support)
+	{
+		FreeGCHandle((b3*)support);
+	}
+
+	[DebuggerStepThrough]
+	internal unsafe static b3* AllocGCHandle(b3* holder)
+	{
+		// The handle starts with no target. SetHandleTarget later fills in the stage message that
+		// GetHandleTarget reads back.
+		IntPtr intPtr = (IntPtr)GCHandle.Alloc(null);
+		*(void**)holder = intPtr.ToPointer();
+		return holder;
+	}
+
+	[DebuggerStepThrough]
+	internal unsafe static void FreeGCHandle(b3* holder)
+	{
+		IntPtr intPtr = new IntPtr(*(void**)holder);
+		GCHandle gcHandle = (GCHandle)intPtr;
+		gcHandle.Free();
+		*(void**)holder = null;
+	}
+
+	[DebuggerStepThrough]
+	internal unsafe static b3* SetHandleTarget(b3* holder, string message)
+	{
+		IntPtr intPtr = new IntPtr(*(void**)holder);
+		GCHandle gcHandle = (GCHandle)intPtr;
+		gcHandle.Target = message;
+		return holder;
+	}
+
+	internal unsafe static string GetHandleTarget(b3* holder)
+	{
+		IntPtr intPtr = new IntPtr(*(void**)holder);
+		GCHandle gcHandle = (GCHandle)intPtr;
+		return (string)gcHandle.Target;
+	}
+
+	internal static unsafe void RegisterCallback()
+	{
+		a((delegate*<void>)(&s));
+	}
+
+	[DebuggerStepThrough]
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool EnsureLoaded()
+	{
+		// x runs only when w is false. w is then asked again, so the result shows the state after
+		// x.
+		if (!w())
+		{
+			x();
+		}
+		return w();
+	}
+
+	[DebuggerStepThrough]
+	internal unsafe static int InitTableA()
+	{
+		bool flag = true;
+		int result = 0;
+		if (EnsureLoaded() == flag)
+		{
+			// 128 bytes hold 32 four-byte function pointers, which matches jj.
+			IntPtr intPtr = Marshal.AllocHGlobal(128);
+			jl = (delegate*<void>*)intPtr.ToPointer();
+			jk = jl;
+			jj = 32u;
+			result = 1;
+		}
+		return result;
+	}
+
+	[DebuggerStepThrough]
+	internal unsafe static int InitTableB()
+	{
+		bool flag = true;
+		// Unlike InitTableA, this returns 1 whether or not the table was allocated.
+		if (EnsureLoaded() == flag)
+		{
+			IntPtr intPtr = Marshal.AllocHGlobal(128);
+			tableBPointer = (delegate*<void>*)intPtr.ToPointer();
+			tableBCopy = tableBPointer;
+			tableBSize = 32u;
+		}
+		return 1;
+	}
+
+	[DebuggerStepThrough]
+	internal unsafe static void SetManagedObject(kb.c* holder, object value)
+	{
+		*(void**)holder = null;
+		a(holder, value);
+	}
+
+	[DebuggerStepThrough]
+	internal unsafe static ValueType GetManagedObject(kb.c* holder)
+	{
+		// The handle is read as 32 bits, and zero means no object, giving null.
+		uint handle = *(uint*)holder;
+		if (handle != 0u)
+		{
+			IntPtr intPtr = new IntPtr(handle);
+			return GCHandle.FromIntPtr(intPtr);
+		}
+		return null;
+	}
+
+	[DebuggerStepThrough]
+	internal static ModuleHandle GetModuleHandle()
+	{
+		return typeof(kb.b).Module.ModuleHandle;
+	}
+
+	[DebuggerStepThrough]
+	internal unsafe static delegate*<void*> ResolveFunctionPointer(delegate*<void*> method)
+	{
+		ModuleHandle moduleHandle = GetModuleHandle();
+		// The pointer's value is used as a metadata token in the module that holds kb.b.
+		RuntimeMethodHandle runtimeMethodHandle = moduleHandle.ResolveMethodHandle((int)(void*)method);
+		IntPtr functionPointer = runtimeMethodHandle.GetFunctionPointer();
+		return (delegate*<void*>)functionPointer.ToPointer();
+	}
+}
