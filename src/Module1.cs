@@ -44,192 +44,197 @@ internal partial class Module1
 	/// </summary>
 	private const int EntrySize = 28;
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[DllImport("libstdc++.so.6", EntryPoint = "_ZNSsC1Ev", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe std.aw* ConstructString(std.aw* value);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[DllImport("libstdc++.so.6", EntryPoint = "_ZNSsC1ERKSs", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe std.aw* CopyConstructString(std.aw* value, std.aw* source);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[DllImport("libstdc++.so.6", EntryPoint = "_ZNSsC1EPKcRKSaIcE", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe std.aw* InitStringFrom(std.aw* value, sbyte* text);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[DllImport("libstdc++.so.6", EntryPoint = "_ZNSsD1Ev", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe void DestroyString(std.aw* value);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[DllImport("libstdc++.so.6", EntryPoint = "_ZNKSs5c_strEv", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe sbyte* GetCString(std.aw* value);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[DllImport("__Internal", EntryPoint = "Assign", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe std.NativeStructA* Assign(std.NativeStructA* target, std.NativeStructA* source);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[DllImport("__Internal", EntryPoint = "Assign", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe std.NativeStructM* Assign(std.NativeStructM* target, std.NativeStructM* source);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[DllImport("libstdc++.so.6", EntryPoint = "_ZNSsaSERKSs", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe std.aw* AssignString(std.aw* target, std.aw* source);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[DllImport("libstdc++.so.6", EntryPoint = "_ZNSs4swapERSs", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe void TransferString(std.aw* target, std.aw* source);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("libc", EntryPoint = "malloc", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe void* AllocateBlock(uint size);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("__Internal", EntryPoint = "GetNativeStatus", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern int GetNativeStatus();
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("__Internal", EntryPoint = "CloseNative", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int CloseNative(void* pointer);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("__Internal", EntryPoint = "QueryJob", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int QueryJob(cs* job);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("kernel32.dll", EntryPoint = "DeleteCriticalSection", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe void DeleteLock(s* section);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("oleaut32.dll", EntryPoint = "SysStringByteLen", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe uint StringByteLength(ushort* text);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("__Internal", EntryPoint = "InitNativeObject", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe void InitNativeObject(void* target, br* source);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("lmgr", EntryPoint = "lc_checkin", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe void ReturnFeature(cs* job, sbyte* feature, int flags);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("lmgr", EntryPoint = "lc_get_attr", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int GetAttribute(cs* job, int attribute, sbyte* value);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("__Internal", EntryPoint = "ReleaseBlock", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe void ReleaseBlock(void* pointer, int size);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("libc", EntryPoint = "free", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe void FreeMemory(void* pointer);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("__Internal", EntryPoint = "CallNative", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int CallNative(void* first, void* second, int value, void* third);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("lmgr", EntryPoint = "lc_free_job", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe void FreeJob(cs* job);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("__Internal", EntryPoint = "ReleaseNative", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe void ReleaseNative(void* pointer);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("libc", EntryPoint = "abort", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern void ReportInvalidParameter();
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("lmgr", EntryPoint = "lc_checkout", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int CheckOut(cs* job, sbyte* feature, sbyte* version, int count, int flags, bz* code, int duplicateGroup);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("lmgr", EntryPoint = "lc_err_info", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe @as* GetErrorInfo(cs* job);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("oleaut32.dll", EntryPoint = "SysAllocStringByteLen", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe ushort* AllocStringByteLen(sbyte* text, uint length);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("__Internal", EntryPoint = "CompareNative", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int CompareNative(void* left, void* right);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("oleaut32.dll", EntryPoint = "VariantCopy", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int CopyVariant(ax* target, ax* source);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("libc", EntryPoint = "strcpy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe sbyte* CopyCString(sbyte* target, sbyte* source);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("libc", EntryPoint = "strlen", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe uint CStringLength(sbyte* text);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("libc", EntryPoint = "malloc", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe void* AllocateMemory(uint size);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("lmgr", EntryPoint = "lc_set_attr", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int SetAttribute(cs* job, int attribute, sbyte* value);
+
+	[DllImport("lmgr", EntryPoint = "lc_new_job", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[MethodImpl(MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity]
+	public static extern unsafe int NewJob(bz* code, cs** job);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[DllImport("__Internal", EntryPoint = "CopyRecord", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe std.a5* CopyRecord(std.a5* target, std.a5* source);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[DllImport("__Internal", EntryPoint = "InitRecord", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe std.a5* InitRecord(std.a5* target, sbyte** text);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[DllImport("__Internal", EntryPoint = "ConstructRecord", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe std.a5* ConstructRecord(std.a5* target);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+	[DllImport("__Internal", EntryPoint = "DestroyRecord", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe void DestroyRecord(std.a5* target);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("__Internal", EntryPoint = "QueryJobValues", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int QueryJobValues(cs* job, int* values, int count);
@@ -246,22 +251,22 @@ internal partial class Module1
 	[SuppressUnmanagedCodeSecurity]
 	public static extern int GetSecondNativeValue();
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("kernel32.dll", EntryPoint = "InterlockedExchange", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int ExchangeValue(int* target, int value);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("__Internal", EntryPoint = "WideStringLength", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe uint WideStringLength(ushort* text);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("kernel32.dll", EntryPoint = "WideCharToMultiByte", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int WideToMultiByte(uint codePage, uint flags, ushort* source, int sourceLength, sbyte* target, int targetLength, sbyte* defaultChar, int* usedDefault);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("kernel32.dll", EntryPoint = "InterlockedCompareExchange", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int CompareExchangeValue(int* target, int value, int comparand);
@@ -270,7 +275,7 @@ internal partial class Module1
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe void* GetNativePointer();
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("__Internal", EntryPoint = "ReportNativeError", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern void ReportNativeError(int code);
@@ -279,47 +284,47 @@ internal partial class Module1
 	[SuppressUnmanagedCodeSecurity]
 	public static extern void TerminateNative();
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
+	[DllImport("__Internal", EntryPoint = "SignalError", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern void SignalError(uint code);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("__Internal", EntryPoint = "ReportLoadFailure", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern void ReportLoadFailure(string message, Exception inner);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("__Internal", EntryPoint = "ReportMessage", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern void ReportMessage(string message);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("__Internal", EntryPoint = "RunCleanup", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern void RunCleanup();
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("__Internal", EntryPoint = "ReportNestedFailure", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern void ReportNestedFailure(Exception original, Exception nested);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("__Internal", EntryPoint = "RegisterUnloadHandler", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern void RegisterUnloadHandler(EventHandler handler);
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("__Internal", EntryPoint = "UninitializeNative", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern void UninitializeNative();
 	
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("__Internal", EntryPoint = "RegisterNative", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern unsafe int RegisterNative(cf* entry);
 
-	[DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
+	[DllImport("__Internal", EntryPoint = "InitializeNative", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
 	public static extern void InitializeNative();
@@ -502,7 +507,7 @@ internal partial class Module1
 	/// checkout and the return all succeeded. Whatever happens after GetEntryString, the job is
 	/// released before returning.
 	/// </summary>
-	internal unsafe static int AcquireLicense(flex_licensing.b* license, int index)
+	internal unsafe static int AcquireLicense(LicenseHandle* license, int index)
 	{
 		int error = 0;
 		sbyte* feature = GetEntryString(license, index);
@@ -528,12 +533,12 @@ internal partial class Module1
 		return error;
 	}
 
-	internal unsafe static void ReleaseLicense(flex_licensing.b* license)
+	internal unsafe static void ReleaseLicense(LicenseHandle* license)
 	{
-		// The job pointer sits at offset 28 and is set to null right after it is freed. This makes
+		// The job pointer sits in slot 7 and is set to null right after it is freed. This makes
 		// a second call harmless: a failed CheckOutFeature has already released the job before
 		// AcquireLicense calls this again.
-		cs** job = (cs**)((byte*)license + 28);
+		cs** job = (cs**)((byte*)license + 7 * sizeof(void*));
 		if (*job != null)
 		{
 			FreeJob(*job);
@@ -542,24 +547,24 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Reads the job at offset 28, the host name at offset 24 (set by SetHostName) and the string
-	/// at offset 20 (set by SetUserName). It writes into the block at offset 32. With no job it
+	/// Reads the job in slot 7, the host name in slot 6 (set by SetHostName) and the string
+	/// in slot 5 (set by SetUserName). It writes into the block at slot 8. With no job it
 	/// returns 0 without doing anything.
 	/// </summary>
-	internal unsafe static int CheckOutFeature(flex_licensing.b* license, sbyte* feature)
+	internal unsafe static int CheckOutFeature(LicenseHandle* license, sbyte* feature)
 	{
 		int error = 0;
-		cs* job = *(cs**)((byte*)license + 28);
+		cs* job = *(cs**)((byte*)license + 7 * sizeof(void*));
 		if (job != null)
 		{
-			error = SetAttribute(job, 56, *(sbyte**)((byte*)license + 24));
+			error = SetAttribute(job, 56, *(sbyte**)((byte*)license + 6 * sizeof(void*)));
 			error = SetAttribute(job, 71, (sbyte*)0);
 			if (error == 0)
 			{
 				error = SetAttribute(job, 64, (sbyte*)1);
 				// Only one license is requested. The checkout result itself is not kept; on
 				// failure the error comes from the first int of GetErrorInfo.
-				if (error == 0 && CheckOut(job, feature, *(sbyte**)((byte*)license + 20), 1, 0, (bz*)((byte*)license + 32), 16384) != 0)
+				if (error == 0 && CheckOut(job, feature, *(sbyte**)((byte*)license + 5 * sizeof(void*)), 1, 0, (bz*)((byte*)license + 8 * sizeof(void*)), 16384) != 0)
 				{
 					@as* info = GetErrorInfo(job);
 					error = *(int*)info;
@@ -571,9 +576,9 @@ internal partial class Module1
 		return error;
 	}
 
-	internal unsafe static int CheckInFeature(flex_licensing.b* license, sbyte* feature)
+	internal unsafe static int CheckInFeature(LicenseHandle* license, sbyte* feature)
 	{
-		cs* job = *(cs**)((byte*)license + 28);
+		cs* job = *(cs**)((byte*)license + 7 * sizeof(void*));
 		if (job != null)
 		{
 			ReturnFeature(job, feature, 0);
@@ -581,42 +586,42 @@ internal partial class Module1
 		return 0;
 	}
 
-	internal unsafe static void ClearLicenseEntries(flex_licensing.b* license)
+	internal unsafe static void ClearLicenseEntries(LicenseHandle* license)
 	{
-		b((std.FeatureBuffer*)((byte*)license + 4));
+		ClearVector((std.FeatureBuffer*)((byte*)license + sizeof(void*)));
 	}
 
 	/// <summary>
 	/// Allocates length + 1 bytes for the terminator; for example, "abc" takes 4 bytes. name must
-	/// not be null. The copy replaces the pointer at offset 24.
+	/// not be null. The copy replaces the pointer in slot 6.
 	/// </summary>
-	internal unsafe static void SetHostName(flex_licensing.b* license, sbyte* name)
+	internal unsafe static void SetHostName(LicenseHandle* license, sbyte* name)
 	{
 		sbyte* copy;
 		uint length = CStringLength(name);
 		copy = (sbyte*)AllocateMemory(length + 1u);
 		CopyCString(copy, name);
-		*(sbyte**)((byte*)license + 24) = copy;
+		*(sbyte**)((byte*)license + 6 * sizeof(void*)) = copy;
 	}
 
 	/// <summary>
-	/// Same as SetHostName, but it stores the copy at offset 20.
+	/// Same as SetHostName, but it stores the copy in slot 5.
 	/// </summary>
-	internal unsafe static void SetUserName(flex_licensing.b* license, sbyte* name)
+	internal unsafe static void SetUserName(LicenseHandle* license, sbyte* name)
 	{
 		sbyte* copy;
 		uint length = CStringLength(name);
 		copy = (sbyte*)AllocateMemory(length + 1u);
 		CopyCString(copy, name);
-		*(sbyte**)((byte*)license + 20) = copy;
+		*(sbyte**)((byte*)license + 5 * sizeof(void*)) = copy;
 	}
 
 	/// <summary>
 	/// A negative index or one at or past the entry count gives null instead of a report.
 	/// </summary>
-	internal unsafe static sbyte* GetEntryString(flex_licensing.b* license, int index)
+	internal unsafe static sbyte* GetEntryString(LicenseHandle* license, int index)
 	{
-		std.FeatureBuffer* entries = (std.FeatureBuffer*)((byte*)license + 4);
+		std.FeatureBuffer* entries = (std.FeatureBuffer*)((byte*)license + sizeof(void*));
 		sbyte* result;
 		if (index < 0 || index >= (int)CountEntries(entries))
 		{
@@ -641,20 +646,20 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// The storage start is at offset 4 and the last constructed entry ends at offset 8. A null
+	/// The storage start is in slot 1 and the end of the last constructed entry in slot 2. A null
 	/// start means no storage, and the result is 0.
 	/// </summary>
 	internal unsafe static uint CountEntries(std.FeatureBuffer* buffer)
 	{
 		int result;
-		byte* first = *(byte**)((byte*)buffer + 4);
+		byte* first = *(byte**)((byte*)buffer + sizeof(void*));
 		if (first == null)
 		{
 			result = 0;
 		}
 		else
 		{
-			result = (int)(*(byte**)((byte*)buffer + 8) - first) / EntrySize;
+			result = (int)(*(byte**)((byte*)buffer + 2 * sizeof(void*)) - first) / EntrySize;
 		}
 		return (uint)result;
 	}
@@ -666,37 +671,37 @@ internal partial class Module1
 		{
 			ReportInvalidParameter();
 		}
-		return (std.aw*)(*(byte**)((byte*)buffer + 4) + (int)(index * (uint)EntrySize));
+		return (std.aw*)(*(byte**)((byte*)buffer + sizeof(void*)) + (int)(index * (uint)EntrySize));
 	}
 
 	/// <summary>
-	/// Measures up to the storage end at offset 12, so this gives the reserved capacity rather than
+	/// Measures up to the storage end in slot 3, so this gives the reserved capacity rather than
 	/// the number of constructed entries.
 	/// </summary>
 	internal unsafe static uint CountUsedSlots(std.FeatureBuffer* buffer)
 	{
 		int result;
-		byte* first = *(byte**)((byte*)buffer + 4);
+		byte* first = *(byte**)((byte*)buffer + sizeof(void*));
 		if (first == null)
 		{
 			result = 0;
 		}
 		else
 		{
-			result = (int)(*(byte**)((byte*)buffer + 12) - first) / EntrySize;
+			result = (int)(*(byte**)((byte*)buffer + 3 * sizeof(void*)) - first) / EntrySize;
 		}
 		return (uint)result;
 	}
 
 	internal unsafe static std.au* CopyBeginTo(std.FeatureBuffer* buffer, std.au* iterator)
 	{
-		InitAu(iterator, *(std.aw**)((byte*)buffer + 4), (std.a6*)buffer);
+		InitAu(iterator, *(std.aw**)((byte*)buffer + sizeof(void*)), (std.a6*)buffer);
 		return iterator;
 	}
 
 	internal unsafe static std.au* CopyEndTo(std.FeatureBuffer* buffer, std.au* iterator)
 	{
-		InitAu(iterator, *(std.aw**)((byte*)buffer + 8), (std.a6*)buffer);
+		InitAu(iterator, *(std.aw**)((byte*)buffer + 2 * sizeof(void*)), (std.a6*)buffer);
 		return iterator;
 	}
 
@@ -707,9 +712,9 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool Reserve(std.FeatureBuffer* buffer, uint count)
 	{
-		*(byte**)((byte*)buffer + 4) = null;
-		*(byte**)((byte*)buffer + 8) = null;
-		*(byte**)((byte*)buffer + 12) = null;
+		*(byte**)((byte*)buffer + sizeof(void*)) = null;
+		*(byte**)((byte*)buffer + 2 * sizeof(void*)) = null;
+		*(byte**)((byte*)buffer + 3 * sizeof(void*)) = null;
 		bool result;
 		if (count == 0u)
 		{
@@ -726,9 +731,9 @@ internal partial class Module1
 				// The buffer starts empty (last equals first), and the storage end is placed count
 				// entries on. For count 4 that is first + 112.
 				byte* first = (byte*)AllocateElements((std.NativeStructB*)buffer, count);
-				*(byte**)((byte*)buffer + 4) = first;
-				*(byte**)((byte*)buffer + 8) = first;
-				*(byte**)((byte*)buffer + 12) = first + (int)count * EntrySize;
+				*(byte**)((byte*)buffer + sizeof(void*)) = first;
+				*(byte**)((byte*)buffer + 2 * sizeof(void*)) = first;
+				*(byte**)((byte*)buffer + 3 * sizeof(void*)) = first + (int)count * EntrySize;
 			}
 			result = true;
 		}
@@ -741,15 +746,15 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void ReleaseBuffer(std.FeatureBuffer* buffer)
 	{
-		std.aw* first = *(std.aw**)((byte*)buffer + 4);
+		std.aw* first = *(std.aw**)((byte*)buffer + sizeof(void*));
 		if (first != null)
 		{
-			DestroyRange(buffer, first, *(std.aw**)((byte*)buffer + 8));
-			ReleaseAt((std.NativeStructB*)buffer, first, (uint)((int)(*(byte**)((byte*)buffer + 12) - (byte*)first) / EntrySize));
+			DestroyRange(buffer, first, *(std.aw**)((byte*)buffer + 2 * sizeof(void*)));
+			ReleaseAt((std.NativeStructB*)buffer, first, (uint)((int)(*(byte**)((byte*)buffer + 3 * sizeof(void*)) - (byte*)first) / EntrySize));
 		}
-		*(byte**)((byte*)buffer + 4) = null;
-		*(byte**)((byte*)buffer + 8) = null;
-		*(byte**)((byte*)buffer + 12) = null;
+		*(byte**)((byte*)buffer + sizeof(void*)) = null;
+		*(byte**)((byte*)buffer + 2 * sizeof(void*)) = null;
+		*(byte**)((byte*)buffer + 3 * sizeof(void*)) = null;
 	}
 
 	internal unsafe static std.aw* MoveElements(std.FeatureBuffer* buffer, std.aw* destination, uint count, std.aw* value)
@@ -782,7 +787,7 @@ internal partial class Module1
 
 	internal unsafe static void DestroyRange(std.FeatureBuffer* buffer, std.aw* first, std.aw* last)
 	{
-		a(first, last, (std.NativeStructB*)buffer);
+		RelocateForward(first, last, (std.NativeStructB*)buffer, default(std.a7));
 	}
 
 	internal unsafe static void ReleaseAt(std.NativeStructB* allocator, std.aw* pointer, uint count)
@@ -792,7 +797,7 @@ internal partial class Module1
 
 	internal unsafe static std.aw* AllocateElements(std.NativeStructB* allocator, uint count)
 	{
-		return a(count, (std.aw*)null);
+		return (std.aw*)AllocateBlock(count * (uint)EntrySize);
 	}
 
 	internal unsafe static std.au* InitAu(std.au* iterator, std.aw* position, std.a6* container)
@@ -844,12 +849,12 @@ internal partial class Module1
 	internal unsafe static std.a3* InitIterator(std.a3* iterator, std.aw* position, std.a6* container)
 	{
 		ResetAe((std.ae*)iterator);
-		if (container == null || *(std.aw**)((byte*)container + 4) > position || position > *(std.aw**)((byte*)container + 8))
+		if (container == null || *(std.aw**)((byte*)container + sizeof(void*)) > position || position > *(std.aw**)((byte*)container + 2 * sizeof(void*)))
 		{
 			ReportInvalidParameter();
 		}
 		*(std.a6**)iterator = container;
-		*(std.aw**)((byte*)iterator + 4) = position;
+		*(std.aw**)((byte*)iterator + sizeof(void*)) = position;
 		return iterator;
 	}
 
@@ -864,7 +869,7 @@ internal partial class Module1
 		{
 			ReportInvalidParameter();
 		}
-		return (int)(*(byte**)((byte*)left + 4) - *(byte**)((byte*)right + 4)) / EntrySize;
+		return (int)(*(byte**)((byte*)left + sizeof(void*)) - *(byte**)((byte*)right + sizeof(void*))) / EntrySize;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -875,7 +880,7 @@ internal partial class Module1
 		{
 			ReportInvalidParameter();
 		}
-		return *(std.aw**)((byte*)left + 4) == *(std.aw**)((byte*)right + 4);
+		return *(std.aw**)((byte*)left + sizeof(void*)) == *(std.aw**)((byte*)right + sizeof(void*));
 	}
 
 	internal unsafe static std.ae* ResetAe(std.ae* value)
@@ -932,7 +937,7 @@ internal partial class Module1
 
 	internal unsafe static void CopyElement(std.NativeStructB* allocator, std.aw* destination, std.aw* source)
 	{
-		a(destination, source);
+		CopyConstructString(destination, source);
 	}
 
 	internal unsafe static void DestroyElement(std.NativeStructB* allocator, std.aw* value)
@@ -999,8 +1004,7 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Pointers are narrowed to int, which relies on 4-byte pointers, as do all the fixed offsets
-	/// in this file.
+	/// Pointers are narrowed to int, which relies on 4-byte pointers.
 	/// </summary>
 	internal unsafe static void* CompareExchangeSlot(void** slot, void* value, void* comparand)
 	{
@@ -1376,5 +1380,180 @@ internal partial class Module1
 		RuntimeMethodHandle runtimeMethodHandle = moduleHandle.ResolveMethodHandle((int)(void*)method);
 		IntPtr functionPointer = runtimeMethodHandle.GetFunctionPointer();
 		return (delegate*<void*>)functionPointer.ToPointer();
+	}
+
+	/// <summary>
+	/// Creates the job in slot 7 with the vendor-code block in slot 8; 0 on success.
+	/// </summary>
+	internal unsafe static int d(LicenseHandle* license)
+	{
+		return NewJob((bz*)((byte*)license + 8 * sizeof(void*)), (cs**)((byte*)license + 7 * sizeof(void*)));
+	}
+
+	/// <summary>
+	/// Copy-constructs the entries of [first, last) at destination and returns one past the last
+	/// entry written.
+	/// </summary>
+	internal unsafe static std.aw* a(std.aw* first, std.aw* last, std.aw* destination, std.NativeStructB* allocator)
+	{
+		while (first != last)
+		{
+			CopyElement(allocator, destination, first);
+			destination = (std.aw*)((byte*)destination + EntrySize);
+			first = (std.aw*)((byte*)first + EntrySize);
+		}
+		return destination;
+	}
+
+	/// <summary>
+	/// Copy-constructs count copies of value from destination on.
+	/// </summary>
+	internal unsafe static void a(std.aw* destination, uint count, std.aw* value, std.NativeStructB* allocator)
+	{
+		for (uint i = 0u; i < count; i++)
+		{
+			CopyElement(allocator, (std.aw*)((byte*)destination + (int)(i * (uint)EntrySize)), value);
+		}
+	}
+
+	/// <summary>
+	/// Moves the iterator by offset entries; leaving its container is reported as InitIterator does.
+	/// </summary>
+	internal unsafe static void a(std.a3* iterator, int offset)
+	{
+		InitIterator(iterator, *(std.aw**)((byte*)iterator + sizeof(void*)) + offset, *(std.a6**)iterator);
+	}
+
+	/// <summary>
+	/// The buffer cannot hold more than GetMaxCount entries.
+	/// </summary>
+	internal static void bq()
+	{
+		throw new InvalidOperationException("vector<T> too long");
+	}
+
+	internal unsafe static void a(ATL.l* target, int value)
+	{
+		*(int*)target = value;
+	}
+
+	internal unsafe static void a(ATL.o* target, int value)
+	{
+		*(int*)target = value;
+	}
+
+	internal unsafe static void a(ATL.ag* target, ai* value)
+	{
+		*(ai**)target = value;
+	}
+
+	internal unsafe static void a(ATL.ag* target)
+	{
+		*(void**)target = null;
+	}
+
+	/// <summary>
+	/// Throws the exception that a failing HRESULT stands for.
+	/// </summary>
+	internal static void a(int hr)
+	{
+		Marshal.ThrowExceptionForHR(hr);
+	}
+
+	// The module's start-up state. Nothing starts this code.
+	internal static uint jz = uint.MaxValue;
+	internal static uint jq = uint.MaxValue;
+	internal static bool i0;
+	internal static bool i1;
+	internal static bool i2;
+	internal static bool jb;
+	internal static int i3;
+	internal static ac jw;
+	internal static uint jj;
+	internal static unsafe delegate*<void>* jk;
+	internal static unsafe delegate*<void>* jl;
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal unsafe static bool w()
+	{
+		fixed (kb.c* holder = &managedHandle)
+		{
+			return *(void**)holder != null;
+		}
+	}
+
+	internal unsafe static void x()
+	{
+		fixed (kb.c* holder = &managedHandle)
+		{
+			SetManagedObject(holder, new object());
+		}
+	}
+
+	internal unsafe static void a(kb.c* holder, object value)
+	{
+		*(IntPtr*)holder = GCHandle.ToIntPtr(GCHandle.Alloc(value));
+	}
+
+	/// <summary>
+	/// Appends a function to the exit table jl..jk, which holds jj of them.
+	/// </summary>
+	internal unsafe static void a(delegate*<void> function)
+	{
+		if (jk < jl + jj)
+		{
+			*jk++ = function;
+		}
+	}
+
+	/// <summary>
+	/// Runs the exit table jl..jk, last added first.
+	/// </summary>
+	internal unsafe static void l()
+	{
+		while (jk > jl)
+		{
+			(*--jk)();
+		}
+	}
+
+	/// <summary>
+	/// Runs the second exit table, last added first.
+	/// </summary>
+	internal unsafe static void y()
+	{
+		while (tableBCopy > tableBPointer)
+		{
+			(*--tableBCopy)();
+		}
+	}
+
+	// Start-up steps that have nothing to do here.
+	internal static void o()
+	{
+	}
+
+	internal static void ah()
+	{
+	}
+
+	internal static void s()
+	{
+	}
+
+	internal unsafe static void d(kb.e* support)
+	{
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool al()
+	{
+		return false;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	internal static bool ak()
+	{
+		return false;
 	}
 }

@@ -4,8 +4,8 @@ namespace flex_licensing
 {
     public partial class CLicenseManager
     {
-        private static string nameSpace;
-        private static string InClassName;
+        private static string nameSpace = typeof(CLicenseManager).Namespace;
+        private static string InClassName = nameof(CLicenseManager);
         private static string functionQualifier;
 
         public int GetErrorCode(int errNo)
