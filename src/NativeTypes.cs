@@ -51,6 +51,8 @@ namespace kb
 		internal struct kr { }
 	}
 	internal class b { }
+	/// <summary>Holds one GCHandle.</summary>
+	[StructLayout(LayoutKind.Sequential, Size = 8)]
 	internal struct c { }
 	internal struct e { }
 }
