@@ -375,20 +375,20 @@ internal partial class Module1
 	[SpecialName]
 	internal unsafe static ATL.c* CopyFromC(ATL.c* target, ATL.c* source)
 	{
-		a((ATL.l*)target, *(int*)source);
+		StoreValue((ATL.l*)target, *(int*)source);
 		return target;
 	}
 
 	[SpecialName]
 	internal unsafe static ATL.z* CopyFromZ(ATL.z* target, ATL.z* source)
 	{
-		a((ATL.o*)target, *(int*)source);
+		StoreValue((ATL.o*)target, *(int*)source);
 		return target;
 	}
 
 	internal unsafe static void ReleaseO(ATL.o* value)
 	{
-		a((ATL.ag*)value);
+		ClearPointer((ATL.ag*)value);
 	}
 
 	/// <summary>
@@ -401,7 +401,7 @@ internal partial class Module1
 		*(ushort**)target = GetBufferOrNull(source);
 		if (!IsEmpty(source) && IsEmpty(target))
 		{
-			a(-2147024882);
+			ThrowForHResult(-2147024882);
 		}
 		return target;
 	}
@@ -446,7 +446,7 @@ internal partial class Module1
 		{
 			*(short*)target = 10;
 			*(int*)((byte*)target + 8) = result;
-			a(result);
+			ThrowForHResult(result);
 		}
 	}
 
@@ -636,7 +636,7 @@ internal partial class Module1
 
 	internal unsafe static ATL.o* InitO(ATL.o* value, ai* source)
 	{
-		a((ATL.ag*)value, source);
+		StorePointer((ATL.ag*)value, source);
 		return value;
 	}
 
@@ -724,7 +724,7 @@ internal partial class Module1
 		{
 			if (GetMaxCount(buffer) < count)
 			{
-				bq();
+				ThrowTooLong();
 			}
 			else
 			{
@@ -759,7 +759,7 @@ internal partial class Module1
 
 	internal unsafe static std.aw* MoveElements(std.FeatureBuffer* buffer, std.aw* destination, uint count, std.aw* value)
 	{
-		a(destination, count, value, (std.NativeStructB*)buffer);
+		ConstructCopies(destination, count, value, (std.NativeStructB*)buffer);
 		return (std.aw*)((byte*)destination + (int)(count * (uint)EntrySize));
 	}
 
@@ -838,7 +838,7 @@ internal partial class Module1
 
 	internal unsafe static std.au* AdvanceAu(std.au* iterator, int offset)
 	{
-		a((std.a3*)iterator, offset);
+		Advance((std.a3*)iterator, offset);
 		return iterator;
 	}
 
@@ -891,7 +891,7 @@ internal partial class Module1
 
 	internal unsafe static std.aw* MoveRangeTo(std.FeatureBuffer* buffer, std.aw* first, std.aw* last, std.aw* destination)
 	{
-		return a(first, last, destination, (std.NativeStructB*)buffer);
+		return CopyConstructRange(first, last, destination, (std.NativeStructB*)buffer);
 	}
 
 	internal unsafe static std.aw* GetFirstElement(std.aw** pointer)
@@ -1107,37 +1107,37 @@ internal partial class Module1
 		return i1;
 	}
 
-	internal static void ResetIs()
+	internal static void ResetUnloadArmed()
 	{
 		unloadArmed = 0;
 	}
 
-	internal static void ResetIi()
+	internal static void ResetShutdownGuard()
 	{
 		shutdownGuard = 0;
 	}
 
-	internal static void ResetIn()
+	internal static void ResetIsRegistered()
 	{
 		isRegistered = false;
 	}
 
-	internal static void ResetIv()
+	internal static void ResetRecordC()
 	{
 		recordC = default(kb.a.kr);
 	}
 
-	internal static void ResetIq()
+	internal static void ResetRecordB()
 	{
 		recordB = default(kb.a.kr);
 	}
 
-	internal static void ResetIy()
+	internal static void ResetRecordD()
 	{
 		recordD = default(kb.a.kr);
 	}
 
-	internal static void ResetIl()
+	internal static void ResetRecordA()
 	{
 		recordA = default(kb.a.kr);
 	}
@@ -1145,7 +1145,7 @@ internal partial class Module1
 	internal unsafe static void OnInitFailed(kb.e* support)
 	{
 		SetHandleTarget((b3*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-		ah();
+		InitializeDefaultDomain();
 	}
 
 	[DebuggerStepThrough]
@@ -1157,7 +1157,7 @@ internal partial class Module1
 
 	internal static void ShutdownAll()
 	{
-		l();
+		RunTableA();
 	}
 
 	internal unsafe static int OnDomainUnload(void* context)
@@ -1184,12 +1184,12 @@ internal partial class Module1
 		// first event that finds shutdownGuard at 0 go on, even if several unload events fire.
 		if (unloadArmed != 0 && Interlocked.Exchange(ref shutdownGuard, 1) == 0)
 		{
-			// Only the caller that brings i3 to zero calls y. Earlier callers run l alone.
+			// Only the caller that brings i3 to zero calls RunTableB. Earlier callers run RunTableA alone.
 			bool flag = Interlocked.Decrement(ref i3) == 0;
-			l();
+			RunTableA();
 			if (flag)
 			{
-				y();
+				RunTableB();
 			}
 		}
 	}
@@ -1204,7 +1204,7 @@ internal partial class Module1
 			ShutdownAll();
 			if (flag)
 			{
-				y();
+				RunTableB();
 			}
 		}
 		catch (Exception ex)
@@ -1238,7 +1238,7 @@ internal partial class Module1
 				Interlocked.Increment(ref i3);
 				flag = true;
 			}
-			d(support);
+			InitializeModule(support);
 		}
 		catch (Exception ex)
 		{
@@ -1298,20 +1298,20 @@ internal partial class Module1
 
 	internal static unsafe void RegisterCallback()
 	{
-		a((delegate*<void>)(&s));
+		AddToTableA((delegate*<void>)(&s));
 	}
 
 	[DebuggerStepThrough]
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool EnsureLoaded()
 	{
-		// x runs only when w is false. w is then asked again, so the result shows the state after
-		// x.
-		if (!w())
+		// CreateManagedObject runs only when HasManagedObject is false. HasManagedObject is then
+		// asked again, so the result shows the state after CreateManagedObject.
+		if (!HasManagedObject())
 		{
-			x();
+			CreateManagedObject();
 		}
-		return w();
+		return HasManagedObject();
 	}
 
 	[DebuggerStepThrough]
@@ -1350,7 +1350,7 @@ internal partial class Module1
 	internal unsafe static void SetManagedObject(kb.c* holder, object value)
 	{
 		*(void**)holder = null;
-		a(holder, value);
+		AllocGCHandle(holder, value);
 	}
 
 	[DebuggerStepThrough]
@@ -1394,7 +1394,7 @@ internal partial class Module1
 	/// Copy-constructs the entries of [first, last) at destination and returns one past the last
 	/// entry written.
 	/// </summary>
-	internal unsafe static std.aw* a(std.aw* first, std.aw* last, std.aw* destination, std.NativeStructB* allocator)
+	internal unsafe static std.aw* CopyConstructRange(std.aw* first, std.aw* last, std.aw* destination, std.NativeStructB* allocator)
 	{
 		while (first != last)
 		{
@@ -1408,7 +1408,7 @@ internal partial class Module1
 	/// <summary>
 	/// Copy-constructs count copies of value from destination on.
 	/// </summary>
-	internal unsafe static void a(std.aw* destination, uint count, std.aw* value, std.NativeStructB* allocator)
+	internal unsafe static void ConstructCopies(std.aw* destination, uint count, std.aw* value, std.NativeStructB* allocator)
 	{
 		for (uint i = 0u; i < count; i++)
 		{
@@ -1419,7 +1419,7 @@ internal partial class Module1
 	/// <summary>
 	/// Moves the iterator by offset entries; leaving its container is reported as InitIterator does.
 	/// </summary>
-	internal unsafe static void a(std.a3* iterator, int offset)
+	internal unsafe static void Advance(std.a3* iterator, int offset)
 	{
 		InitIterator(iterator, *(std.aw**)((byte*)iterator + sizeof(void*)) + offset, *(std.a6**)iterator);
 	}
@@ -1427,27 +1427,27 @@ internal partial class Module1
 	/// <summary>
 	/// The buffer cannot hold more than GetMaxCount entries.
 	/// </summary>
-	internal static void bq()
+	internal static void ThrowTooLong()
 	{
 		throw new InvalidOperationException("vector<T> too long");
 	}
 
-	internal unsafe static void a(ATL.l* target, int value)
+	internal unsafe static void StoreValue(ATL.l* target, int value)
 	{
 		*(int*)target = value;
 	}
 
-	internal unsafe static void a(ATL.o* target, int value)
+	internal unsafe static void StoreValue(ATL.o* target, int value)
 	{
 		*(int*)target = value;
 	}
 
-	internal unsafe static void a(ATL.ag* target, ai* value)
+	internal unsafe static void StorePointer(ATL.ag* target, ai* value)
 	{
 		*(ai**)target = value;
 	}
 
-	internal unsafe static void a(ATL.ag* target)
+	internal unsafe static void ClearPointer(ATL.ag* target)
 	{
 		*(void**)target = null;
 	}
@@ -1455,7 +1455,7 @@ internal partial class Module1
 	/// <summary>
 	/// Throws the exception that a failing HRESULT stands for.
 	/// </summary>
-	internal static void a(int hr)
+	internal static void ThrowForHResult(int hr)
 	{
 		Marshal.ThrowExceptionForHR(hr);
 	}
@@ -1474,7 +1474,7 @@ internal partial class Module1
 	internal static unsafe delegate*<void>* jl;
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool w()
+	internal unsafe static bool HasManagedObject()
 	{
 		fixed (kb.c* holder = &managedHandle)
 		{
@@ -1482,7 +1482,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void x()
+	internal unsafe static void CreateManagedObject()
 	{
 		fixed (kb.c* holder = &managedHandle)
 		{
@@ -1490,7 +1490,7 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static void a(kb.c* holder, object value)
+	internal unsafe static void AllocGCHandle(kb.c* holder, object value)
 	{
 		*(IntPtr*)holder = GCHandle.ToIntPtr(GCHandle.Alloc(value));
 	}
@@ -1498,7 +1498,7 @@ internal partial class Module1
 	/// <summary>
 	/// Appends a function to the exit table jl..jk, which holds jj of them.
 	/// </summary>
-	internal unsafe static void a(delegate*<void> function)
+	internal unsafe static void AddToTableA(delegate*<void> function)
 	{
 		if (jk < jl + jj)
 		{
@@ -1509,7 +1509,7 @@ internal partial class Module1
 	/// <summary>
 	/// Runs the exit table jl..jk, last added first.
 	/// </summary>
-	internal unsafe static void l()
+	internal unsafe static void RunTableA()
 	{
 		while (jk > jl)
 		{
@@ -1520,7 +1520,7 @@ internal partial class Module1
 	/// <summary>
 	/// Runs the second exit table, last added first.
 	/// </summary>
-	internal unsafe static void y()
+	internal unsafe static void RunTableB()
 	{
 		while (tableBCopy > tableBPointer)
 		{
@@ -1533,7 +1533,7 @@ internal partial class Module1
 	{
 	}
 
-	internal static void ah()
+	internal static void InitializeDefaultDomain()
 	{
 	}
 
@@ -1541,7 +1541,7 @@ internal partial class Module1
 	{
 	}
 
-	internal unsafe static void d(kb.e* support)
+	internal unsafe static void InitializeModule(kb.e* support)
 	{
 	}
 
