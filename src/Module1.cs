@@ -36,7 +36,7 @@ internal partial class Module1
 	[FixedAddressValueType]
 	internal static unsafe delegate*<void>* tableBPointer;
 	[FixedAddressValueType]
-	internal static unsafe delegate*<void>* tableBCopy;
+	internal static unsafe delegate*<void>* tableBEnd;
 
 	/// <summary>
 	/// Byte size of one string entry in a FeatureBuffer. Every count here is a byte difference
@@ -1025,7 +1025,7 @@ internal partial class Module1
 	internal static bool IsNotMaxState()
 	{
 		int result;
-		if (jz == uint.MaxValue)
+		if (startupState == uint.MaxValue)
 		{
 			result = 0;
 		}
@@ -1039,13 +1039,13 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsStateOne()
 	{
-		return jz == 1u;
+		return startupState == 1u;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsStateZero()
 	{
-		return jz == 0u;
+		return startupState == 0u;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1064,12 +1064,13 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// True when jz is uint.MaxValue, when jq is set, or when jz is neither 0 nor 1.
+	/// True when startupState is uint.MaxValue, when jq is set, or when startupState is neither 0
+	/// nor 1.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsIdleState()
 	{
-		if (jz == uint.MaxValue)
+		if (startupState == uint.MaxValue)
 		{
 			return true;
 		}
@@ -1077,7 +1078,7 @@ internal partial class Module1
 		{
 			return true;
 		}
-		return jz != 1u && jz != 0u;
+		return startupState != 1u && startupState != 0u;
 	}
 
 	internal unsafe static int KeepAliveAndReturnZero(void* context)
@@ -1164,13 +1165,13 @@ internal partial class Module1
 	{
 		o();
 		i0 = false;
-		if (jb)
+		if (nativeInitialized)
 		{
-			// Guarded by jb, so UninitializeNative runs once per initialization even if this
-			// handler is reached again.
+			// Guarded by nativeInitialized, so UninitializeNative runs once per initialization even
+			// if this handler is reached again.
 			UninitializeNative();
 			jw = default(ac);
-			jb = false;
+			nativeInitialized = false;
 		}
 		i2 = false;
 		return 0;
@@ -1184,8 +1185,9 @@ internal partial class Module1
 		// first event that finds shutdownGuard at 0 go on, even if several unload events fire.
 		if (unloadArmed != 0 && Interlocked.Exchange(ref shutdownGuard, 1) == 0)
 		{
-			// Only the caller that brings i3 to zero calls RunTableB. Earlier callers run RunTableA alone.
-			bool flag = Interlocked.Decrement(ref i3) == 0;
+			// Only the caller that brings initializationCount to zero calls RunTableB. Earlier
+			// callers run RunTableA alone.
+			bool flag = Interlocked.Decrement(ref initializationCount) == 0;
 			RunTableA();
 			if (flag)
 			{
@@ -1200,7 +1202,7 @@ internal partial class Module1
 	{
 		try
 		{
-			bool flag = Interlocked.Decrement(ref i3) == 0;
+			bool flag = Interlocked.Decrement(ref initializationCount) == 0;
 			ShutdownAll();
 			if (flag)
 			{
@@ -1221,8 +1223,8 @@ internal partial class Module1
 	{
 		bool flag = false;
 		// The increment is inside a finally block of a constrained region, so it cannot be cut off
-		// between the increment and setting flag. flag is true exactly when i3 was raised, so
-		// SafeShutdown undoes only a real increment.
+		// between the increment and setting flag. flag is true exactly when initializationCount
+		// was raised, so SafeShutdown undoes only a real increment.
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
@@ -1235,7 +1237,7 @@ internal partial class Module1
 			}
 			finally
 			{
-				Interlocked.Increment(ref i3);
+				Interlocked.Increment(ref initializationCount);
 				flag = true;
 			}
 			InitializeModule(support);
@@ -1321,11 +1323,11 @@ internal partial class Module1
 		int result = 0;
 		if (EnsureLoaded() == flag)
 		{
-			// 128 bytes hold 32 four-byte function pointers, which matches jj.
+			// 128 bytes hold 32 four-byte function pointers, which matches tableASize.
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
-			jl = (delegate*<void>*)intPtr.ToPointer();
-			jk = jl;
-			jj = 32u;
+			tableAPointer = (delegate*<void>*)intPtr.ToPointer();
+			tableAEnd = tableAPointer;
+			tableASize = 32u;
 			result = 1;
 		}
 		return result;
@@ -1340,7 +1342,7 @@ internal partial class Module1
 		{
 			IntPtr intPtr = Marshal.AllocHGlobal(128);
 			tableBPointer = (delegate*<void>*)intPtr.ToPointer();
-			tableBCopy = tableBPointer;
+			tableBEnd = tableBPointer;
 			tableBSize = 32u;
 		}
 		return 1;
@@ -1461,17 +1463,17 @@ internal partial class Module1
 	}
 
 	// The module's start-up state. Nothing starts this code.
-	internal static uint jz = uint.MaxValue;
+	internal static uint startupState = uint.MaxValue;
 	internal static uint jq = uint.MaxValue;
 	internal static bool i0;
 	internal static bool i1;
 	internal static bool i2;
-	internal static bool jb;
-	internal static int i3;
+	internal static bool nativeInitialized;
+	internal static int initializationCount;
 	internal static ac jw;
-	internal static uint jj;
-	internal static unsafe delegate*<void>* jk;
-	internal static unsafe delegate*<void>* jl;
+	internal static uint tableASize;
+	internal static unsafe delegate*<void>* tableAEnd;
+	internal static unsafe delegate*<void>* tableAPointer;
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool HasManagedObject()
@@ -1496,35 +1498,35 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Appends a function to the exit table jl..jk, which holds jj of them.
+	/// Appends a function to exit table A, which holds tableASize of them.
 	/// </summary>
 	internal unsafe static void AddToTableA(delegate*<void> function)
 	{
-		if (jk < jl + jj)
+		if (tableAEnd < tableAPointer + tableASize)
 		{
-			*jk++ = function;
+			*tableAEnd++ = function;
 		}
 	}
 
 	/// <summary>
-	/// Runs the exit table jl..jk, last added first.
+	/// Runs exit table A, last added first.
 	/// </summary>
 	internal unsafe static void RunTableA()
 	{
-		while (jk > jl)
+		while (tableAEnd > tableAPointer)
 		{
-			(*--jk)();
+			(*--tableAEnd)();
 		}
 	}
 
 	/// <summary>
-	/// Runs the second exit table, last added first.
+	/// Runs exit table B, last added first.
 	/// </summary>
 	internal unsafe static void RunTableB()
 	{
-		while (tableBCopy > tableBPointer)
+		while (tableBEnd > tableBPointer)
 		{
-			(*--tableBCopy)();
+			(*--tableBEnd)();
 		}
 	}
 
