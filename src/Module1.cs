@@ -47,27 +47,27 @@ internal partial class Module1
 	[DllImport("libstdc++.so.6", EntryPoint = "_ZNSsC1Ev", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe std.aw* ConstructString(std.aw* value);
+	public static extern unsafe std.basic_string* ConstructString(std.basic_string* value);
 	
 	[DllImport("libstdc++.so.6", EntryPoint = "_ZNSsC1ERKSs", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe std.aw* CopyConstructString(std.aw* value, std.aw* source);
+	public static extern unsafe std.basic_string* CopyConstructString(std.basic_string* value, std.basic_string* source);
 	
 	[DllImport("libstdc++.so.6", EntryPoint = "_ZNSsC1EPKcRKSaIcE", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe std.aw* InitStringFrom(std.aw* value, sbyte* text);
+	public static extern unsafe std.basic_string* InitStringFrom(std.basic_string* value, sbyte* text);
 	
 	[DllImport("libstdc++.so.6", EntryPoint = "_ZNSsD1Ev", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe void DestroyString(std.aw* value);
+	public static extern unsafe void DestroyString(std.basic_string* value);
 	
 	[DllImport("libstdc++.so.6", EntryPoint = "_ZNKSs5c_strEv", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe sbyte* GetCString(std.aw* value);
+	public static extern unsafe sbyte* GetCString(std.basic_string* value);
 	
 	[DllImport("__Internal", EntryPoint = "Assign", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -82,12 +82,12 @@ internal partial class Module1
 	[DllImport("libstdc++.so.6", EntryPoint = "_ZNSsaSERKSs", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe std.aw* AssignString(std.aw* target, std.aw* source);
+	public static extern unsafe std.basic_string* AssignString(std.basic_string* target, std.basic_string* source);
 	
 	[DllImport("libstdc++.so.6", EntryPoint = "_ZNSs4swapERSs", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe void TransferString(std.aw* target, std.aw* source);
+	public static extern unsafe void TransferString(std.basic_string* target, std.basic_string* source);
 	
 	[DllImport("libc", EntryPoint = "malloc", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -352,12 +352,12 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static sbyte* GetStringFromA2(std.a2* record)
 	{
-		return GetCString((std.aw*)((byte*)record + 12));
+		return GetCString((std.basic_string*)((byte*)record + 12));
 	}
 
 	internal unsafe static sbyte* GetStringFromW(std.w* record)
 	{
-		return GetCString((std.aw*)((byte*)record + 12));
+		return GetCString((std.basic_string*)((byte*)record + 12));
 	}
 
 	internal unsafe static ATL.bg* SetValue(ATL.bg* target, int value)
@@ -664,14 +664,14 @@ internal partial class Module1
 		return (uint)result;
 	}
 
-	internal unsafe static std.aw* ElementAt(std.FeatureBuffer* buffer, uint index)
+	internal unsafe static std.basic_string* ElementAt(std.FeatureBuffer* buffer, uint index)
 	{
 		// index must be below CountEntries. The returned pointer is start + index * 28.
 		if (index >= CountEntries(buffer))
 		{
 			ReportInvalidParameter();
 		}
-		return (std.aw*)(*(byte**)((byte*)buffer + sizeof(void*)) + (int)(index * (uint)EntrySize));
+		return (std.basic_string*)(*(byte**)((byte*)buffer + sizeof(void*)) + (int)(index * (uint)EntrySize));
 	}
 
 	/// <summary>
@@ -693,15 +693,15 @@ internal partial class Module1
 		return (uint)result;
 	}
 
-	internal unsafe static std.au* CopyBeginTo(std.FeatureBuffer* buffer, std.au* iterator)
+	internal unsafe static std.iterator* CopyBeginTo(std.FeatureBuffer* buffer, std.iterator* iterator)
 	{
-		InitAu(iterator, *(std.aw**)((byte*)buffer + sizeof(void*)), (std.a6*)buffer);
+		InitIterator(iterator, *(std.basic_string**)((byte*)buffer + sizeof(void*)), buffer);
 		return iterator;
 	}
 
-	internal unsafe static std.au* CopyEndTo(std.FeatureBuffer* buffer, std.au* iterator)
+	internal unsafe static std.iterator* CopyEndTo(std.FeatureBuffer* buffer, std.iterator* iterator)
 	{
-		InitAu(iterator, *(std.aw**)((byte*)buffer + 2 * sizeof(void*)), (std.a6*)buffer);
+		InitIterator(iterator, *(std.basic_string**)((byte*)buffer + 2 * sizeof(void*)), buffer);
 		return iterator;
 	}
 
@@ -730,7 +730,7 @@ internal partial class Module1
 			{
 				// The buffer starts empty (last equals first), and the storage end is placed count
 				// entries on. For count 4 that is first + 112.
-				byte* first = (byte*)AllocateElements((std.NativeStructB*)buffer, count);
+				byte* first = (byte*)AllocateElements((std.allocator*)buffer, count);
 				*(byte**)((byte*)buffer + sizeof(void*)) = first;
 				*(byte**)((byte*)buffer + 2 * sizeof(void*)) = first;
 				*(byte**)((byte*)buffer + 3 * sizeof(void*)) = first + (int)count * EntrySize;
@@ -746,73 +746,73 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void ReleaseBuffer(std.FeatureBuffer* buffer)
 	{
-		std.aw* first = *(std.aw**)((byte*)buffer + sizeof(void*));
+		std.basic_string* first = *(std.basic_string**)((byte*)buffer + sizeof(void*));
 		if (first != null)
 		{
-			DestroyRange(buffer, first, *(std.aw**)((byte*)buffer + 2 * sizeof(void*)));
-			ReleaseAt((std.NativeStructB*)buffer, first, (uint)((int)(*(byte**)((byte*)buffer + 3 * sizeof(void*)) - (byte*)first) / EntrySize));
+			DestroyRange(buffer, first, *(std.basic_string**)((byte*)buffer + 2 * sizeof(void*)));
+			ReleaseAt((std.allocator*)buffer, first, (uint)((int)(*(byte**)((byte*)buffer + 3 * sizeof(void*)) - (byte*)first) / EntrySize));
 		}
 		*(byte**)((byte*)buffer + sizeof(void*)) = null;
 		*(byte**)((byte*)buffer + 2 * sizeof(void*)) = null;
 		*(byte**)((byte*)buffer + 3 * sizeof(void*)) = null;
 	}
 
-	internal unsafe static std.aw* MoveElements(std.FeatureBuffer* buffer, std.aw* destination, uint count, std.aw* value)
+	internal unsafe static std.basic_string* MoveElements(std.FeatureBuffer* buffer, std.basic_string* destination, uint count, std.basic_string* value)
 	{
-		ConstructCopies(destination, count, value, (std.NativeStructB*)buffer);
-		return (std.aw*)((byte*)destination + (int)(count * (uint)EntrySize));
+		ConstructCopies(destination, count, value, (std.allocator*)buffer);
+		return (std.basic_string*)((byte*)destination + (int)(count * (uint)EntrySize));
 	}
 
-	internal unsafe static std.aj* InitAjFrom(std.aj* target, std.NativeStructB* source)
+	internal unsafe static std.aj* InitAjFrom(std.aj* target, std.allocator* source)
 	{
-		CopyBh((std.NativeStructB*)target, source);
+		CopyAllocator((std.allocator*)target, source);
 		return target;
 	}
 
-	internal unsafe static std.NativeStructB* PassThroughBh(std.NativeStructB* value)
+	internal unsafe static std.allocator* PassThroughAllocator(std.allocator* value)
 	{
 		return value;
 	}
 
 	[SpecialName]
-	internal unsafe static std.NativeStructB* CopyBh(std.NativeStructB* target, std.NativeStructB* source)
+	internal unsafe static std.allocator* CopyAllocator(std.allocator* target, std.allocator* source)
 	{
 		return target;
 	}
 
 	internal unsafe static uint GetMaxCount(std.FeatureBuffer* buffer)
 	{
-		return GetDefaultCapacity((std.NativeStructB*)buffer);
+		return GetDefaultCapacity((std.allocator*)buffer);
 	}
 
-	internal unsafe static void DestroyRange(std.FeatureBuffer* buffer, std.aw* first, std.aw* last)
+	internal unsafe static void DestroyRange(std.FeatureBuffer* buffer, std.basic_string* first, std.basic_string* last)
 	{
-		RelocateForward(first, last, (std.NativeStructB*)buffer, default(std.a7));
+		RelocateForward(first, last, (std.allocator*)buffer, default(std.a7));
 	}
 
-	internal unsafe static void ReleaseAt(std.NativeStructB* allocator, std.aw* pointer, uint count)
+	internal unsafe static void ReleaseAt(std.allocator* allocator, std.basic_string* pointer, uint count)
 	{
 		FreeMemory(pointer);
 	}
 
-	internal unsafe static std.aw* AllocateElements(std.NativeStructB* allocator, uint count)
+	internal unsafe static std.basic_string* AllocateElements(std.allocator* allocator, uint count)
 	{
-		return (std.aw*)AllocateBlock(count * (uint)EntrySize);
+		return (std.basic_string*)AllocateBlock(count * (uint)EntrySize);
 	}
 
-	internal unsafe static std.au* InitAu(std.au* iterator, std.aw* position, std.a6* container)
+	internal unsafe static std.iterator* InitIterator(std.iterator* iterator, std.basic_string* position, std.FeatureBuffer* container)
 	{
-		InitIterator((std.a3*)iterator, position, container);
+		InitIterator((std.const_iterator*)iterator, position, container);
 		return iterator;
 	}
 
-	internal unsafe static int CountBetween(std.au* iterator, std.a3* other)
+	internal unsafe static int CountBetween(std.iterator* iterator, std.const_iterator* other)
 	{
-		return DistanceBetween((std.a3*)iterator, other);
+		return DistanceBetween((std.const_iterator*)iterator, other);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool IsNotEqual(std.a3* left, std.a3* right)
+	internal unsafe static bool IsNotEqual(std.const_iterator* left, std.const_iterator* right)
 	{
 		return !IsEqual(left, right);
 	}
@@ -821,7 +821,7 @@ internal partial class Module1
 	/// 153391689 times 28 is 4294967292, so any count up to this keeps the byte size within a
 	/// 32-bit unsigned value. The fallback of 1 is never reached, because the constant is positive.
 	/// </summary>
-	internal unsafe static uint GetDefaultCapacity(std.NativeStructB* allocator)
+	internal unsafe static uint GetDefaultCapacity(std.allocator* allocator)
 	{
 		uint count = 153391689u;
 		uint result;
@@ -836,9 +836,9 @@ internal partial class Module1
 		return result;
 	}
 
-	internal unsafe static std.au* AdvanceAu(std.au* iterator, int offset)
+	internal unsafe static std.iterator* Advance(std.iterator* iterator, int offset)
 	{
-		Advance((std.a3*)iterator, offset);
+		Advance((std.const_iterator*)iterator, offset);
 		return iterator;
 	}
 
@@ -846,15 +846,15 @@ internal partial class Module1
 	/// position must lie between the container's first and last entries, with last included, so an
 	/// end iterator is accepted. A null container is also reported.
 	/// </summary>
-	internal unsafe static std.a3* InitIterator(std.a3* iterator, std.aw* position, std.a6* container)
+	internal unsafe static std.const_iterator* InitIterator(std.const_iterator* iterator, std.basic_string* position, std.FeatureBuffer* container)
 	{
-		ResetAe((std.ae*)iterator);
-		if (container == null || *(std.aw**)((byte*)container + sizeof(void*)) > position || position > *(std.aw**)((byte*)container + 2 * sizeof(void*)))
+		ResetIteratorBase((std.iterator_base*)iterator);
+		if (container == null || *(std.basic_string**)((byte*)container + sizeof(void*)) > position || position > *(std.basic_string**)((byte*)container + 2 * sizeof(void*)))
 		{
 			ReportInvalidParameter();
 		}
-		*(std.a6**)iterator = container;
-		*(std.aw**)((byte*)iterator + sizeof(void*)) = position;
+		*(std.FeatureBuffer**)iterator = container;
+		*(std.basic_string**)((byte*)iterator + sizeof(void*)) = position;
 		return iterator;
 	}
 
@@ -862,10 +862,10 @@ internal partial class Module1
 	/// Both iterators must belong to the same container. The result is in entries: a byte gap of 56
 	/// gives 2.
 	/// </summary>
-	internal unsafe static int DistanceBetween(std.a3* left, std.a3* right)
+	internal unsafe static int DistanceBetween(std.const_iterator* left, std.const_iterator* right)
 	{
-		std.a6* container = *(std.a6**)left;
-		if (container == null || container != *(std.a6**)right)
+		std.FeatureBuffer* container = *(std.FeatureBuffer**)left;
+		if (container == null || container != *(std.FeatureBuffer**)right)
 		{
 			ReportInvalidParameter();
 		}
@@ -873,38 +873,38 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool IsEqual(std.a3* left, std.a3* right)
+	internal unsafe static bool IsEqual(std.const_iterator* left, std.const_iterator* right)
 	{
-		std.a6* container = *(std.a6**)left;
-		if (container == null || container != *(std.a6**)right)
+		std.FeatureBuffer* container = *(std.FeatureBuffer**)left;
+		if (container == null || container != *(std.FeatureBuffer**)right)
 		{
 			ReportInvalidParameter();
 		}
-		return *(std.aw**)((byte*)left + sizeof(void*)) == *(std.aw**)((byte*)right + sizeof(void*));
+		return *(std.basic_string**)((byte*)left + sizeof(void*)) == *(std.basic_string**)((byte*)right + sizeof(void*));
 	}
 
-	internal unsafe static std.ae* ResetAe(std.ae* value)
+	internal unsafe static std.iterator_base* ResetIteratorBase(std.iterator_base* value)
 	{
 		ZeroInit((std.ag*)value);
 		return value;
 	}
 
-	internal unsafe static std.aw* MoveRangeTo(std.FeatureBuffer* buffer, std.aw* first, std.aw* last, std.aw* destination)
+	internal unsafe static std.basic_string* MoveRangeTo(std.FeatureBuffer* buffer, std.basic_string* first, std.basic_string* last, std.basic_string* destination)
 	{
-		return CopyConstructRange(first, last, destination, (std.NativeStructB*)buffer);
+		return CopyConstructRange(first, last, destination, (std.allocator*)buffer);
 	}
 
-	internal unsafe static std.aw* GetFirstElement(std.aw** pointer)
+	internal unsafe static std.basic_string* GetFirstElement(std.basic_string** pointer)
 	{
 		return LoadPointer(pointer, default(std.o));
 	}
 
-	internal unsafe static std.ar* ReturnAr(std.ar* result, std.aw** first, std.aw** second)
+	internal unsafe static std.ar* ReturnAr(std.ar* result, std.basic_string** first, std.basic_string** second)
 	{
 		return result;
 	}
 
-	internal unsafe static std.a7 PickA7(std.aw** first, std.aw** second)
+	internal unsafe static std.a7 PickA7(std.basic_string** first, std.basic_string** second)
 	{
 		return default(std.a7);
 	}
@@ -912,40 +912,40 @@ internal partial class Module1
 	/// <summary>
 	/// Destroys each entry in [first, last) in place. No memory is freed and the tag is ignored.
 	/// </summary>
-	internal unsafe static void RelocateForward(std.aw* first, std.aw* last, std.NativeStructB* allocator, std.a7 tag)
+	internal unsafe static void RelocateForward(std.basic_string* first, std.basic_string* last, std.allocator* allocator, std.a7 tag)
 	{
 		while (first != last)
 		{
 			DestroyElement(allocator, first);
-			first = (std.aw*)((byte*)first + EntrySize);
+			first = (std.basic_string*)((byte*)first + EntrySize);
 		}
 	}
 
-	internal unsafe static void RelocateElements(std.aw* first, std.aw* last, std.aw* value)
+	internal unsafe static void RelocateElements(std.basic_string* first, std.basic_string* last, std.basic_string* value)
 	{
 		while (first != last)
 		{
 			AssignString(first, value);
-			first = (std.aw*)((byte*)first + EntrySize);
+			first = (std.basic_string*)((byte*)first + EntrySize);
 		}
 	}
 
-	internal unsafe static std.be GetBe(std.aw** pointer)
+	internal unsafe static std.be GetBe(std.basic_string** pointer)
 	{
 		return default(std.be);
 	}
 
-	internal unsafe static void CopyElement(std.NativeStructB* allocator, std.aw* destination, std.aw* source)
+	internal unsafe static void CopyElement(std.allocator* allocator, std.basic_string* destination, std.basic_string* source)
 	{
 		CopyConstructString(destination, source);
 	}
 
-	internal unsafe static void DestroyElement(std.NativeStructB* allocator, std.aw* value)
+	internal unsafe static void DestroyElement(std.allocator* allocator, std.basic_string* value)
 	{
-		DestroyAw(value);
+		DestroyEntry(value);
 	}
 
-	internal unsafe static std.aw* LoadPointer(std.aw** pointer, std.o tag)
+	internal unsafe static std.basic_string* LoadPointer(std.basic_string** pointer, std.o tag)
 	{
 		return *pointer;
 	}
@@ -953,13 +953,13 @@ internal partial class Module1
 	/// <summary>
 	/// Copies in forward order and returns one past the last entry written.
 	/// </summary>
-	internal unsafe static std.aw* RelocateRangeForward(std.aw* first, std.aw* last, std.aw* destination, std.bb category, std.a7 tag, std.z kind)
+	internal unsafe static std.basic_string* RelocateRangeForward(std.basic_string* first, std.basic_string* last, std.basic_string* destination, std.bb category, std.a7 tag, std.z kind)
 	{
 		while (first != last)
 		{
 			AssignString(destination, first);
-			destination = (std.aw*)((byte*)destination + EntrySize);
-			first = (std.aw*)((byte*)first + EntrySize);
+			destination = (std.basic_string*)((byte*)destination + EntrySize);
+			first = (std.basic_string*)((byte*)first + EntrySize);
 		}
 		return destination;
 	}
@@ -968,27 +968,27 @@ internal partial class Module1
 	/// Walks from the back, so the destination can lie after the source and overlap it without
 	/// overwriting entries not yet moved. Returns the new start of the moved range.
 	/// </summary>
-	internal unsafe static std.aw* RelocateRangeBackward(std.aw* first, std.aw* last, std.aw* destination, std.bb category, std.be tag, std.z kind)
+	internal unsafe static std.basic_string* RelocateRangeBackward(std.basic_string* first, std.basic_string* last, std.basic_string* destination, std.bb category, std.be tag, std.z kind)
 	{
 		while (first != last)
 		{
-			last = (std.aw*)((byte*)last - EntrySize);
-			destination = (std.aw*)((byte*)destination - EntrySize);
+			last = (std.basic_string*)((byte*)last - EntrySize);
+			destination = (std.basic_string*)((byte*)destination - EntrySize);
 			MoveElement(destination, last);
 		}
 		return destination;
 	}
 
-	internal unsafe static void DestroyAw(std.aw* value)
+	internal unsafe static void DestroyEntry(std.basic_string* value)
 	{
-		ReleaseAw(value, 0u);
+		ReleaseEntry(value, 0u);
 	}
 
 	/// <summary>
-	/// Bit 1 of flags also frees the entry's memory. DestroyAw passes 0, so only the string
+	/// Bit 1 of flags also frees the entry's memory. DestroyEntry passes 0, so only the string
 	/// contents are destroyed.
 	/// </summary>
-	internal unsafe static void* ReleaseAw(std.aw* value, uint flags)
+	internal unsafe static void* ReleaseEntry(std.basic_string* value, uint flags)
 	{
 		DestroyString(value);
 		if ((flags & 1u) != 0u)
@@ -998,7 +998,7 @@ internal partial class Module1
 		return value;
 	}
 
-	internal unsafe static void MoveElement(std.aw* destination, std.aw* source)
+	internal unsafe static void MoveElement(std.basic_string* destination, std.basic_string* source)
 	{
 		TransferString(destination, source);
 	}
@@ -1396,13 +1396,13 @@ internal partial class Module1
 	/// Copy-constructs the entries of [first, last) at destination and returns one past the last
 	/// entry written.
 	/// </summary>
-	internal unsafe static std.aw* CopyConstructRange(std.aw* first, std.aw* last, std.aw* destination, std.NativeStructB* allocator)
+	internal unsafe static std.basic_string* CopyConstructRange(std.basic_string* first, std.basic_string* last, std.basic_string* destination, std.allocator* allocator)
 	{
 		while (first != last)
 		{
 			CopyElement(allocator, destination, first);
-			destination = (std.aw*)((byte*)destination + EntrySize);
-			first = (std.aw*)((byte*)first + EntrySize);
+			destination = (std.basic_string*)((byte*)destination + EntrySize);
+			first = (std.basic_string*)((byte*)first + EntrySize);
 		}
 		return destination;
 	}
@@ -1410,20 +1410,20 @@ internal partial class Module1
 	/// <summary>
 	/// Copy-constructs count copies of value from destination on.
 	/// </summary>
-	internal unsafe static void ConstructCopies(std.aw* destination, uint count, std.aw* value, std.NativeStructB* allocator)
+	internal unsafe static void ConstructCopies(std.basic_string* destination, uint count, std.basic_string* value, std.allocator* allocator)
 	{
 		for (uint i = 0u; i < count; i++)
 		{
-			CopyElement(allocator, (std.aw*)((byte*)destination + (int)(i * (uint)EntrySize)), value);
+			CopyElement(allocator, (std.basic_string*)((byte*)destination + (int)(i * (uint)EntrySize)), value);
 		}
 	}
 
 	/// <summary>
 	/// Moves the iterator by offset entries; leaving its container is reported as InitIterator does.
 	/// </summary>
-	internal unsafe static void Advance(std.a3* iterator, int offset)
+	internal unsafe static void Advance(std.const_iterator* iterator, int offset)
 	{
-		InitIterator(iterator, *(std.aw**)((byte*)iterator + sizeof(void*)) + offset, *(std.a6**)iterator);
+		InitIterator(iterator, *(std.basic_string**)((byte*)iterator + sizeof(void*)) + offset, *(std.FeatureBuffer**)iterator);
 	}
 
 	/// <summary>

@@ -6,21 +6,20 @@ namespace std
 {
 	/// <summary>One feature entry: a std::string in a 28-byte slot.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 28)]
-	internal struct aw { }
+	internal struct basic_string { }
 	internal struct FeatureBuffer { }
 	internal struct NativeStructA { }
-	internal struct NativeStructB { }
+	internal struct allocator { }
 	internal struct NativeStructM { }
 	internal struct a2 { }
-	internal struct a3 { }
+	internal struct const_iterator { }
 	internal struct a5 { }
-	internal struct a6 { }
 	internal struct a7 { }
-	internal struct ae { }
+	internal struct iterator_base { }
 	internal struct ag { }
 	internal struct aj { }
 	internal struct ar { }
-	internal struct au { }
+	internal struct iterator { }
 	internal struct bb { }
 	internal struct be { }
 	internal struct o { }

@@ -106,16 +106,16 @@ namespace flex_licensing
         private unsafe void AddFeature(string feature)
         {
             std.FeatureBuffer* buffer = (std.FeatureBuffer*)((byte*)pClasslibLicenseManager + sizeof(void*));
-            std.aw** last = (std.aw**)((byte*)buffer + 2 * sizeof(void*));
+            std.basic_string** last = (std.basic_string**)((byte*)buffer + 2 * sizeof(void*));
             uint count = Module1.CountEntries(buffer);
             if (count == Module1.CountUsedSlots(buffer))
             {
-                std.aw* oldFirst = *(std.aw**)((byte*)buffer + sizeof(void*));
-                std.aw* oldLast = *last;
+                std.basic_string* oldFirst = *(std.basic_string**)((byte*)buffer + sizeof(void*));
+                std.basic_string* oldLast = *last;
                 Module1.Reserve(buffer, count == 0 ? 1u : 2 * count);
                 *last = Module1.MoveRangeTo(buffer, oldFirst, oldLast, *last);
                 Module1.DestroyRange(buffer, oldFirst, oldLast);
-                Module1.ReleaseAt((std.NativeStructB*)buffer, oldFirst, count);
+                Module1.ReleaseAt((std.allocator*)buffer, oldFirst, count);
             }
             IntPtr text = Marshal.StringToHGlobalAnsi(feature);
             Module1.InitStringFrom(*last, (sbyte*)text);
