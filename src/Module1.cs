@@ -112,7 +112,7 @@ internal partial class Module1
 	[DllImport("kernel32.dll", EntryPoint = "DeleteCriticalSection", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe void DeleteLock(s* section);
+	public static extern unsafe void DeleteLock(CRITICAL_SECTION* section);
 	
 	[DllImport("oleaut32.dll", EntryPoint = "SysStringByteLen", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -187,7 +187,7 @@ internal partial class Module1
 	[DllImport("oleaut32.dll", EntryPoint = "VariantCopy", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
 	[SuppressUnmanagedCodeSecurity]
-	public static extern unsafe int CopyVariant(ax* target, ax* source);
+	public static extern unsafe int CopyVariant(VARIANT* target, VARIANT* source);
 	
 	[DllImport("libc", EntryPoint = "strcpy", SetLastError = true, CallingConvention = CallingConvention.Cdecl)]
 	[MethodImpl(MethodImplOptions.Unmanaged)]
@@ -366,9 +366,9 @@ internal partial class Module1
 		return target;
 	}
 
-	internal unsafe static int ReleaseAu(ATL.au* section)
+	internal unsafe static int ReleaseCriticalSection(ATL.CComCriticalSection* section)
 	{
-		DeleteLock((s*)section);
+		DeleteLock((CRITICAL_SECTION*)section);
 		return 0;
 	}
 
@@ -396,7 +396,7 @@ internal partial class Module1
 	/// failure code.
 	/// </summary>
 	[SpecialName]
-	internal unsafe static ATL.ax* CopyFromAx(ATL.ax* target, ATL.ax* source)
+	internal unsafe static ATL.CComBSTR* CopyFromCComBSTR(ATL.CComBSTR* target, ATL.CComBSTR* source)
 	{
 		*(ushort**)target = GetBufferOrNull(source);
 		if (!IsEmpty(source) && IsEmpty(target))
@@ -406,7 +406,7 @@ internal partial class Module1
 		return target;
 	}
 
-	internal unsafe static ushort* GetBufferOrNull(ATL.ax* text)
+	internal unsafe static ushort* GetBufferOrNull(ATL.CComBSTR* text)
 	{
 		if (IsEmpty(text))
 		{
@@ -419,27 +419,27 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal unsafe static bool IsEmpty(ATL.ax* text)
+	internal unsafe static bool IsEmpty(ATL.CComBSTR* text)
 	{
 		return *(ushort**)text == null;
 	}
 
 	[SpecialName]
-	internal unsafe static ATL.aq* CopyFromAq(ATL.aq* target, ATL.aq* source)
+	internal unsafe static ATL.CComVariant* CopyFromCComVariant(ATL.CComVariant* target, ATL.CComVariant* source)
 	{
 		*(short*)target = 0;
-		InitAq(target, (ax*)source);
+		InitCComVariant(target, (VARIANT*)source);
 		return target;
 	}
 
-	internal unsafe static int TryInitAq(ATL.aq* target, ax* source)
+	internal unsafe static int TryInitCComVariant(ATL.CComVariant* target, VARIANT* source)
 	{
-		return CopyVariant((ax*)target, source);
+		return CopyVariant((VARIANT*)target, source);
 	}
 
-	internal unsafe static void InitAq(ATL.aq* target, ax* source)
+	internal unsafe static void InitCComVariant(ATL.CComVariant* target, VARIANT* source)
 	{
-		int result = TryInitAq(target, source);
+		int result = TryInitCComVariant(target, source);
 		// On a negative result, the target gets a type of 10 and the code at offset 8 before the
 		// code is raised, so it never holds a half-copied value.
 		if (result < 0)
@@ -1145,14 +1145,14 @@ internal partial class Module1
 
 	internal unsafe static void OnInitFailed(kb.e* support)
 	{
-		SetHandleTarget((b3*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+		SetHandleTarget((gcroot*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
 		InitializeDefaultDomain();
 	}
 
 	[DebuggerStepThrough]
 	internal unsafe static void RegisterUnloadEvents(kb.e* support)
 	{
-		SetHandleTarget((b3*)support, "The C++ module failed to load during registration for the unload events.\n");
+		SetHandleTarget((gcroot*)support, "The C++ module failed to load during registration for the unload events.\n");
 		RegisterUnloadHandler(new EventHandler(OnUnloadEvent));
 	}
 
@@ -1230,7 +1230,7 @@ internal partial class Module1
 		{
 			// The message is stored before any step that can throw, so ReportLoadFailure names the
 			// stage that failed.
-			SetHandleTarget((b3*)support, "The C++ module failed to load.\n");
+			SetHandleTarget((gcroot*)support, "The C++ module failed to load.\n");
 			RuntimeHelpers.PrepareConstrainedRegions();
 			try
 			{
@@ -1248,23 +1248,23 @@ internal partial class Module1
 			{
 				SafeShutdown(support, ex);
 			}
-			ReportLoadFailure(GetHandleTarget((b3*)support), ex);
+			ReportLoadFailure(GetHandleTarget((gcroot*)support), ex);
 		}
 	}
 
 	internal unsafe static kb.e* AllocHandleFor(kb.e* support)
 	{
-		AllocGCHandle((b3*)support);
+		AllocGCHandle((gcroot*)support);
 		return support;
 	}
 
 	internal unsafe static void FreeHandleFor(kb.e* support)
 	{
-		FreeGCHandle((b3*)support);
+		FreeGCHandle((gcroot*)support);
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static b3* AllocGCHandle(b3* holder)
+	internal unsafe static gcroot* AllocGCHandle(gcroot* holder)
 	{
 		// The handle starts with no target. SetHandleTarget later fills in the stage message that
 		// GetHandleTarget reads back.
@@ -1274,7 +1274,7 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static void FreeGCHandle(b3* holder)
+	internal unsafe static void FreeGCHandle(gcroot* holder)
 	{
 		IntPtr intPtr = new IntPtr(*(void**)holder);
 		GCHandle gcHandle = (GCHandle)intPtr;
@@ -1283,7 +1283,7 @@ internal partial class Module1
 	}
 
 	[DebuggerStepThrough]
-	internal unsafe static b3* SetHandleTarget(b3* holder, string message)
+	internal unsafe static gcroot* SetHandleTarget(gcroot* holder, string message)
 	{
 		IntPtr intPtr = new IntPtr(*(void**)holder);
 		GCHandle gcHandle = (GCHandle)intPtr;
@@ -1291,7 +1291,7 @@ internal partial class Module1
 		return holder;
 	}
 
-	internal unsafe static string GetHandleTarget(b3* holder)
+	internal unsafe static string GetHandleTarget(gcroot* holder)
 	{
 		IntPtr intPtr = new IntPtr(*(void**)holder);
 		GCHandle gcHandle = (GCHandle)intPtr;

@@ -30,9 +30,9 @@ namespace std
 namespace ATL
 {
 	internal struct ag { }
-	internal struct aq { }
-	internal struct au { }
-	internal struct ax { }
+	internal struct CComVariant { }
+	internal struct CComCriticalSection { }
+	internal struct CComBSTR { }
 	internal struct bg { }
 	internal struct bo { }
 	internal struct bs { }
@@ -58,17 +58,17 @@ namespace kb
 
 /// <summary>The licence job.</summary>
 internal struct cs { }
-internal struct s { }
+internal struct CRITICAL_SECTION { }
 internal struct br { }
 /// <summary>The vendor-code block of the licence record.</summary>
 internal struct bz { }
 /// <summary>Error information; its first int is the error number.</summary>
 internal struct @as { }
-internal struct ax { }
+internal struct VARIANT { }
 internal struct bx { }
 internal struct cf { }
 internal struct bq { }
 internal struct bs { }
-internal struct b3 { }
+internal struct gcroot { }
 internal struct ai { }
 internal enum ac { }
