@@ -51,7 +51,7 @@ namespace flex_licensing
         }
         public unsafe void ClearFeatures()
         {
-           pClasslibLicenseManager->Clear_license_paths();
+           pClasslibLicenseManager->ClearFeatures();
         }
         public unsafe ArrayList Features
         {
@@ -74,9 +74,9 @@ namespace flex_licensing
                 // A new list is built on every read, so editing it leaves the registered features
                 // unchanged.
                 list = new ArrayList();
-                for (nNumFeatures = 0; nNumFeatures < pClasslibLicenseManager->Get_num_lic(); nNumFeatures++)
+                for (nNumFeatures = 0; nNumFeatures < pClasslibLicenseManager->GetFeatureCount(); nNumFeatures++)
                 {
-                    sFeature = new string(pClasslibLicenseManager->Get_feature(nNumFeatures));
+                    sFeature = new string(pClasslibLicenseManager->GetFeature(nNumFeatures));
                     list.Add(sFeature);
                 }
                 return (list);

@@ -6,7 +6,7 @@ namespace flex_licensing
     /// </summary>
     internal unsafe struct LicenseHandle
     {
-        public void Clear_license_paths()
+        public void ClearFeatures()
         {
             fixed (LicenseHandle* self = &this)
             {
@@ -14,7 +14,7 @@ namespace flex_licensing
             }
         }
 
-        public uint Get_num_lic()
+        public uint GetFeatureCount()
         {
             fixed (LicenseHandle* self = &this)
             {
@@ -22,7 +22,7 @@ namespace flex_licensing
             }
         }
 
-        public sbyte* Get_feature(uint index)
+        public sbyte* GetFeature(uint index)
         {
             fixed (LicenseHandle* self = &this)
             {
