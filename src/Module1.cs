@@ -819,21 +819,11 @@ internal partial class Module1
 
 	/// <summary>
 	/// 153391689 times 28 is 4294967292, so any count up to this keeps the byte size within a
-	/// 32-bit unsigned value. The fallback of 1 is never reached, because the constant is positive.
+	/// 32-bit unsigned value.
 	/// </summary>
 	internal unsafe static uint GetDefaultCapacity(std.allocator* allocator)
 	{
-		uint count = 153391689u;
-		uint result;
-		if (0u < count)
-		{
-			result = count;
-		}
-		else
-		{
-			result = 1u;
-		}
-		return result;
+		return 153391689u;
 	}
 
 	internal unsafe static std.iterator* Advance(std.iterator* iterator, int offset)
@@ -1024,16 +1014,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsNotMaxState()
 	{
-		int result;
-		if (startupState == uint.MaxValue)
-		{
-			result = 0;
-		}
-		else
-		{
-			result = 1;
-		}
-		return result != 0;
+		return startupState != uint.MaxValue;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1051,16 +1032,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsJqSet()
 	{
-		int result;
-		if (jq == uint.MaxValue)
-		{
-			result = 0;
-		}
-		else
-		{
-			result = 1;
-		}
-		return result != 0;
+		return jq != uint.MaxValue;
 	}
 
 	/// <summary>
@@ -1090,16 +1062,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool ShouldRetry()
 	{
-		int result;
-		if (al() && !i0 || ak() && !i2 && jw == default(ac))
-		{
-			result = 1;
-		}
-		else
-		{
-			result = 0;
-		}
-		return result != 0;
+		return al() && !i0 || ak() && !i2 && jw == default(ac);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
