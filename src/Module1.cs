@@ -1036,8 +1036,7 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// True when startupState is uint.MaxValue, when jq is set, or when startupState is neither 0
-	/// nor 1.
+	/// True when startupState is uint.MaxValue, when jq is set, or when startupState is neither 0 nor 1.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsIdleState()
@@ -1130,8 +1129,8 @@ internal partial class Module1
 		i0 = false;
 		if (nativeInitialized)
 		{
-			// Guarded by nativeInitialized, so UninitializeNative runs once per initialization even
-			// if this handler is reached again.
+			// Guarded by nativeInitialized, so UninitializeNative runs once per initialization even if this
+			// handler is reached again.
 			UninitializeNative();
 			jw = default(ac);
 			nativeInitialized = false;
@@ -1148,8 +1147,7 @@ internal partial class Module1
 		// first event that finds shutdownGuard at 0 go on, even if several unload events fire.
 		if (unloadArmed != 0 && Interlocked.Exchange(ref shutdownGuard, 1) == 0)
 		{
-			// Only the caller that brings initializationCount to zero calls RunTableB. Earlier
-			// callers run RunTableA alone.
+			// Only the caller that brings initializationCount to zero calls RunTableB. Earlier callers run RunTableA alone.
 			bool flag = Interlocked.Decrement(ref initializationCount) == 0;
 			RunTableA();
 			if (flag)
@@ -1186,8 +1184,8 @@ internal partial class Module1
 	{
 		bool flag = false;
 		// The increment is inside a finally block of a constrained region, so it cannot be cut off
-		// between the increment and setting flag. flag is true exactly when initializationCount
-		// was raised, so SafeShutdown undoes only a real increment.
+		// between the increment and setting flag. flag is true exactly when initializationCount was raised, so
+		// SafeShutdown undoes only a real increment.
 		RuntimeHelpers.PrepareConstrainedRegions();
 		try
 		{
