@@ -20,9 +20,7 @@ namespace flex_licensing
 
                 for (int n = 0; n < values.Length; n++)
                 {
-                    Object val = values.GetValue(n);
-                    int localErrNo = (int)val;
-                    if (errNo == localErrNo)
+                    if (errNo == (int)values.GetValue(n))
                     {
                         nErrNo = n + 3281;
                         break;
@@ -34,13 +32,10 @@ namespace flex_licensing
         }
         public custom_exception.CCustomException CreateException(int errorID, string functionName, string trace)
         {
-            custom_exception.CCustomException Ex = null;
             int nNativeErrorNumber = GetErrorCode(errorID);
 
             // An unmapped negative number wraps when cast to uint, e.g. -5000 becomes 4294962296.
-            Ex = new custom_exception.CCustomException((uint)nNativeErrorNumber, InClassName, nameSpace, trace);
-
-            return Ex;
+            return new custom_exception.CCustomException((uint)nNativeErrorNumber, InClassName, nameSpace, trace);
         }
     }            
 }

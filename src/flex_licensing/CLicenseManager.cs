@@ -15,7 +15,6 @@ namespace flex_licensing
         public static int minitialize()
         {
             int retVal;
-            Exception exObject = null;
             retVal = 1;
             try
             {
@@ -23,8 +22,7 @@ namespace flex_licensing
             }
             catch (Exception e)
             {
-                exObject = e;
-                Console.WriteLine(exObject.Message);
+                Console.WriteLine(e.Message);
                 retVal = 0;
             }
             return (retVal);
@@ -35,7 +33,6 @@ namespace flex_licensing
         public static int mterminate()
         {
             int retVal;
-            Exception exObject = null;
             retVal = 1;
             try
             {
@@ -43,8 +40,7 @@ namespace flex_licensing
             }
             catch (Exception e)
             {
-                exObject = e;
-                Console.WriteLine(exObject.Message);
+                Console.WriteLine(e.Message);
                 retVal = 0;
             }
             return (retVal);
